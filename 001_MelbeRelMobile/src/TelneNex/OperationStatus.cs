@@ -1,0 +1,12 @@
+namespace TelneNex
+{
+  public enum OperationStatus
+    {
+      Idle =0,
+      SelectAnotherBook ,
+      SendRequestToRefreshBookSummary,
+      NotUsed,
+      LogonManually
+
+    }
+}

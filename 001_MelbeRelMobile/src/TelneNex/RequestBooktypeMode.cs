@@ -1,0 +1,10 @@
+namespace TelneNex
+{
+    public enum RequestBooktypeMode
+    {
+          
+        SwitchToNewBook=1,
+        RegisterSelectBook=2
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace TelneNex
+{
+    public enum UserReadTalkStatus
+    {
+        Read=0,
+        Unread=1
+    }
+}
