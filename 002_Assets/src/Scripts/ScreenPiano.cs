@@ -11,6 +11,7 @@ using MelbeRel.Mobile.Model;
 using Melberel.Mobile.Util;
 using Melberel.Mobile.Logic;
 using MelbeRel.Mobile.Enums;
+using TelneNex;
 
 public class ScreenPiano : ScreenBaseSong
 {

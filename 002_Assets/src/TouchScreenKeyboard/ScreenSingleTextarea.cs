@@ -6,7 +6,6 @@ using MelbeRel.Mobile.Model;
 using Melberel.Mobile.Logic;
 using Melberel.Mobile.Util;
 using MelbeRel.Mobile.DB;
-using Melberel.Mobile.Game;
 
 public class ScreenSingleTextarea : ScreenBase
 {

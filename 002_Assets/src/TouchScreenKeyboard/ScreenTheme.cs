@@ -5,7 +5,6 @@ using PowerUI;
 using MelbeRel.Mobile.Model;
 using Melberel.Mobile.Logic;
 using Melberel.Mobile.Util;
-using Melberel.Mobile.Game;
 
 public class ScreenTheme : ScreenBase
 {

@@ -4,6 +4,7 @@ namespace MelbeRel.Mobile.Enums {
     /// </summary>
     public enum HintCompType {
         NoHint               = 0,
-        PianoHint            = 1
+        PianoHint            = 1,
+        Piano                = PianoHint
     }
 }

@@ -4,6 +4,10 @@ namespace MelbeRel.Mobile.Enums {
     /// </summary>
     public enum KaraokeType {
         Show            = 0,
-        Practise        = 1
+        Practise        = 1,
+        Piano           = Show,
+        Tap             = Practise,
+        tape            = Practise,
+        Practice        = Practise
     }
 }

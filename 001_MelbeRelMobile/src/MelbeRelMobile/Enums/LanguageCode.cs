@@ -5,6 +5,8 @@ namespace MelbeRel.Mobile.Enums {
     public enum LanguageCode {
         Mandarin        = 0,
         English         = 1,
-        Cantonese       = 2
+        Cantonese       = 2,
+        Chinese         = Mandarin,
+        Zh              = Mandarin
     }
 }

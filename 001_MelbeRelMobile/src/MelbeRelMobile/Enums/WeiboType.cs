@@ -6,6 +6,10 @@ namespace MelbeRel.Mobile.Enums {
         LearnRecord=0,
         Recommend4MoneyPoint=1,
         ShareToWeChatFriend=2,
-        ShareToWeChatGroup=3
+        ShareToWeChatGroup=3,
+        Wechat=ShareToWeChatGroup,
+        WechatFriendCircle=ShareToWeChatFriend,
+        WechatFriendsCircle=ShareToWeChatGroup,
+        WechatFriend=ShareToWeChatFriend
     }
 }

@@ -140,9 +140,15 @@ if(curSong != null && curSong.SongId > 0){
 		yield break;
 }
 
+songSections = db.SongSectionGetByKaraokeId(kr);
+audioClipKeys = AudioClipKey.FromSections(songSections);
+totalClipCount = audioClipKeys.Count;
+tapPerBarOfSong = curSong.TapPerBar == 3 ? 3 : 4;
+lyricsStartIndex = AudioClipKey.FirstLyricsIndex(audioClipKeys);
+songKeyOffset = AudioClipKey.KeyOffsetOfSongKey(curSong.SongKey);
+curKaraoke = ScreenDownloadedSongs.LocalKaraokeId > 0 ? db.KaraokeGetByKaraokeId(ScreenDownloadedSongs.LocalKaraokeId, false) : null;
 db.Dispose();
 
-main.MusicTitleDlgOpen(curKaraoke);
 LoadAudioClipBundle();
 } // End Function DoLoadCurrentSongData
 
@@ -450,7 +456,7 @@ public bool LoadAudioClipBundle() {
             string manifest = string.Empty;
             bool isNewUrl = false;
             
-			ToolbarRoot.Instance.StartCoroutine(loader4AssetBundle.LoadBundle<GameObject>(url, version, name, 
+			ToolbarRoot.Instance.StartCoroutine(loader4AssetBundle.LoadBundle<AudioClip>(url, version, name, 
 			         manifest, isNewUrl, OnLoadedAudioClipBundle));
 			return true;
 		} catch (System.Exception e) {

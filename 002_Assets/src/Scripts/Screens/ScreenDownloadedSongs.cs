@@ -2,7 +2,6 @@ using PowerUI;
 using UnityEngine;
 using MelbeRel.Mobile.DB;
 using MelbeRel.Mobile.Enums;
-using MelbeRel.Mobile.Logic;
 using MelbeRel.Mobile.Model;
 using MelbeRel.Mobile.Utilities;
 using Melberel.Mobile.Util;
@@ -458,7 +457,7 @@ public class ScreenDownloadedSongs : ScreenDataList
                 {
                     if (song.IsSelected)
                     {
-                        checkTickSmall = this.tickImgTemplate;
+                        checkTickSmall = tickImgTemplate;
                     }
                     else
                     {
@@ -467,12 +466,12 @@ public class ScreenDownloadedSongs : ScreenDataList
                 }
                 else
                 {
-                    checkTickSmall = this.caratRImgTemplate;
+                    checkTickSmall = caratRImgTemplate;
                 }
 
                 fileKey = BaseUI.GetImageUrl(song.LocalImage);
 
-                builder.AppendFormat(this.dataListRowHtmlTemplate
+                builder.AppendFormat(dataListRowHtmlTemplate
                     , songName
                     , displayUserName
                     , songIdForBundle

@@ -10,6 +10,7 @@ using MelbeRel.Common;
 using MelbeRel.Mobile.Model;
 using Melberel.Mobile.Logic;
 using Melberel.Mobile.Util;
+using TelneNex;
 
 public class ScreenBase {
     const string TAG="ScreenBase";

@@ -6,7 +6,6 @@ using UnityEngine.SceneManagement;
 using MelbeRel.Mobile.Model;
 using MelbeRel.Mobile.DB;
 using MelbeRel.Mobile.Utilities;
-using MelbeRel.Mobile.Control;
 
 using MelbeRel.Common;
 using Melberel.Mobile.Logic;
@@ -136,7 +135,7 @@ public class ScreenProgress : ScreenBaseProgress {
     #endregion;
     
     #region Communication Specific For Download/Upload Songs;
-    protected override bool TryDirectSetResult(){
+    protected bool TryDirectSetResult(){
         return false;   // Do Nothing;
     }
     

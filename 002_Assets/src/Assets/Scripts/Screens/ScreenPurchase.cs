@@ -6,7 +6,6 @@ using UnityEngine.SceneManagement;
 using MelbeRel.Mobile.Model;
 using MelbeRel.Mobile.DB;
 using MelbeRel.Mobile.Utilities;
-using MelbeRel.Mobile.Control;
 
 using MelbeRel.Common;
 using Melberel.Mobile.Logic;
@@ -64,11 +63,13 @@ public class ScreenPurchase : ScreenBase {
     }
     
     private void OnClickPurchaseRestore(UIEvent uiEvent){
-        
+        IsPurchasing = true;
+        AppStore.Restore(OnPurchaseDone, delegate(string error) { IsPurchasing = false; ToolbarRoot.Instance.PopAlertDialog(UI.Variables["FriendlyHint"], UI.Variables["PurchaseFailed"], null, new string[]{ UI.Variables["Ensure"]}, null, true); });
     }
     
     private void OnClickPurchaseOne(UIEvent uiEvent){
-        
+        IsPurchasing = true;
+        AppStore.Purchase(AppStore.FullVersionProduct, OnPurchaseDone, delegate(string error) { IsPurchasing = false; ToolbarRoot.Instance.PopAlertDialog(UI.Variables["FriendlyHint"], UI.Variables["PurchaseFailed"], null, new string[]{ UI.Variables["Ensure"]}, null, true); });
     }
 
     

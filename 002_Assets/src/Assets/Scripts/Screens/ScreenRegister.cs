@@ -4,7 +4,6 @@ using System;
 using MelbeRel.Common;
 using MelbeRel.Mobile.Model;
 using PowerUI;
-using MelbeRel.Mobile.Control;
 using Melberel.Mobile.Logic;
 using MelbeRel.Mobile.Utilities;
 
@@ -218,7 +217,7 @@ public class ScreenRegister : ScreenBase {
             return;
         }
         
-        ToolbarRoot.Instance.MainActivityLogic.SendLogonRequest(MelbeRel.Common.LogonType.Name);
+        ToolbarRoot.Instance.MainActivityLogic.SendLogonRequest(TelneNex.LogonType.RegisterLogon);
 	}
     #endregion;
     

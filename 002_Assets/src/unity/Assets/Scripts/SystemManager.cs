@@ -176,6 +176,7 @@ public class SystemManager : MonoBehaviour, ISystemManager
             if (microphoneInstance == null)
             {
                 GameObject obj = new GameObject("UniversalMicrophone");
+                obj.AddComponent(typeof(AudioSource));
                 microphoneInstance = obj.AddComponent(typeof(UniversalMicrophone)) as UniversalMicrophone;
 
                 if (microphoneInstance != null)

@@ -273,7 +273,7 @@ public class ScreenServerSongs : ScreenDataList
             
             iconTag = BaseUI.GetImageUrl (song.LocalImage);
                                  
-            sb.AppendFormat (this.dataListRowHtmlTemplate, name, singer, songs [i].KaraokeID, 1, 
+            sb.AppendFormat (dataListRowHtmlTemplate, name, singer, songs [i].KaraokeID, 1, 
                              fileSize, tick, string.Empty, iconTag
                             );
         }

@@ -5,14 +5,7 @@ using System.Text;
 using UnityEngine;
 using PowerUI;
 using MelbeRel.Mobile.DB;
-using MelbeRel.Mobile.Service;
-using MelbeRel.Mobile.Util;
-using MelbeRel.Mobile.Manager;
-using MelbeRel.Mobile.Common;
-using MelbeRel.Mobile.SongLibrary;
-using Melberel.Mobile.Service;
 using Melberel.Mobile.Util;
-using ZenroNia;
 
 public class ScreenFingering : ScreenDataList
 {
@@ -98,15 +91,15 @@ public class ScreenFingering : ScreenDataList
         {
             if (mode == FingeringMode.Mode1234)
             {
-                sb.AppendFormat(this.dataListRowSimpleHtmlTemplate, UI.Variables["Basic"], 0, string.Empty);
+                sb.AppendFormat(dataListRowSimpleHtmlTemplate, UI.Variables["Basic"], 0, string.Empty);
             }
             else if (mode == FingeringMode.Mode1324)
             {
-                sb.AppendFormat(this.dataListRowSimpleHtmlTemplate, UI.Variables["Middle"], 0, string.Empty);
+                sb.AppendFormat(dataListRowSimpleHtmlTemplate, UI.Variables["Middle"], 0, string.Empty);
             }
             else if (mode == FingeringMode.Mode12344321)
             {
-                sb.AppendFormat(this.dataListRowSimpleHtmlTemplate, UI.Variables["Advanced"], 0, string.Empty);
+                sb.AppendFormat(dataListRowSimpleHtmlTemplate, UI.Variables["Advanced"], 0, string.Empty);
             }
             if (mode == FingeringMode.Random)
             {
@@ -118,7 +111,7 @@ public class ScreenFingering : ScreenDataList
             }
             if (selectedMode == mode)
             {
-                imageHtml = this.tickImgTemplate;
+                imageHtml = tickImgTemplate;
             }
             else
             {
@@ -254,7 +247,7 @@ public class ScreenFingering : ScreenDataList
             return;
         }
         element1.innerHTML = string.Empty;
-        element.innerHTML = this.tickImgTemplate;
+        element.innerHTML = tickImgTemplate;
         selectedMode = (FingeringMode)rowid;
         ToolbarRoot.Instance.StartCoroutine(CoroutineShowDemo(selectedMode));
         PlayerPrefs.SetInt(PrefName, rowid);

@@ -3,16 +3,8 @@ using System.Text;
 using System.Xml.Serialization;
 using UnityEngine;
 using PowerUI;
-using ZenroNia;
-using MelbeRel.Mobile.Common;
 using MelbeRel.Mobile.DB;
-using MelbeRel.Mobile.Manager;
-using MelbeRel.Mobile.Service;
-using MelbeRel.Network;
-using MelbeRel.Mobile.Util;
-using Melberel.Mobile.Service;
 using Melberel.Mobile.Util;
-using MelbeRel.Mobile.SongLibrary;
 
 public class ScreenGameReport : ScreenDataList
 {
@@ -84,7 +76,7 @@ public class ScreenGameReport : ScreenDataList
         for (GameReportType type = GameReportType.Times; (int)type < 9; type++)
         {
             title = stringArray[(int)type - 1];
-            sb.AppendFormat(this.dataListRowSimpleHtmlTemplate, title, (int)type, caratRImgTemplate);
+            sb.AppendFormat(dataListRowSimpleHtmlTemplate, title, (int)type, caratRImgTemplate);
         }
         GC.SuppressFinalize(stringArray);
         stringArray = null;

@@ -3,16 +3,8 @@ using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 using PowerUI;
-using ZenroNia;
-using MelbeRel.Mobile.Common;
 using MelbeRel.Mobile.DB;
-using MelbeRel.Mobile.Manager;
-using MelbeRel.Mobile.Service;
-using MelbeRel.Mobile.Util;
-using MelbeRel.Network;
-using Melberel.Mobile.Service;
 using Melberel.Mobile.Util;
-using MelbeRel.Mobile.SongLibrary;
 
 public class ScreenGameReportL2 : ScreenDataList
 {

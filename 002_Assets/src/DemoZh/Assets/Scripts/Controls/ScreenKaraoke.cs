@@ -14,6 +14,8 @@ using Melberel.Mobile.Logic;
 using Melberel.Mobile.Util;
 
 using MelbeRel.Common;
+using MelbeRel.Mobile.Enums;
+using TelneNex;
 
 /// <summary>
 /// 显示歌曲点播页面的控件.

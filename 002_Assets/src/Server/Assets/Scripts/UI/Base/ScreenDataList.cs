@@ -2,10 +2,8 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Net.Sockets;
 
-using CallBackOmniAgentEvent = Melberel.Interactive.Omni.CallBackOmniAgentEvent;
 using Melberel.Mobile.Util;
 using PowerUI;
-using Melberel.App;
 
 public class ScreenDataList : ScreenBase
 {

@@ -1,0 +1,72 @@
+using PowerUI;
+using MelbeRel.Mobile.Model;
+using Melberel.Mobile.Util;
+
+/// <summary>
+/// Member center of a logged-on user: shows the user and leads to ChangePassword and to the customer
+/// service message (SingleTextarea with StartContactToCSR).
+/// </summary>
+public class ScreenMemberCenter : ScreenBase
+{
+    public const string TAG = "ScreenMemberCenter";
+
+    private Element elemUserName;
+
+    public ScreenMemberCenter(string elementId, ScreenPage parent) : base(elementId, parent)
+    {
+        currentScreen = ScreenPage.MemberCenter;
+    }
+
+    public static ScreenMemberCenter Instance {
+        get { return (ScreenMemberCenter)ScreenBase.Controls[ScreenPage.MemberCenter]; }
+    }
+
+    public override void OnStartScreen(ScreenBundle bundle)
+    {
+        if (isDebugging)
+            LogUtil.D(TAG, "OnStartScreen() entered.");
+
+        if (elemUserName != null) {
+            elemUserName.innerHTML = string.IsNullOrEmpty(StaticConfig.CurUserFullName)
+                ? StaticConfig.LogonID : StaticConfig.CurUserFullName;
+        }
+
+        base.OnStartScreen(bundle);
+    }
+
+    public override void SetEventHandlers()
+    {
+        Element elem = HtmlElement.getElementByAttribute("id", "MemberCenterReturn");
+        if (elem != null) elem.OnClick += OnClickReturn;
+
+        elem = HtmlElement.getElementByAttribute("id", "ToChangePassword");
+        if (elem != null) elem.OnClick += OnClickToChangePassword;
+
+        elem = HtmlElement.getElementByAttribute("id", "ToContactCSR");
+        if (elem != null) elem.OnClick += OnClickToContactCSR;
+
+        elemUserName = HtmlElement.getElementByAttribute("id", "MemberCenterUserName");
+    }
+
+    private void OnClickToChangePassword(UIEvent uiEvent)
+    {
+        StartScreen(ScreenPage.ChangePassword, new ScreenBundle() {
+            Command = ScreenCommand.Unknown
+        });
+    }
+
+    private void OnClickToContactCSR(UIEvent uiEvent)
+    {
+        StartScreen(ScreenPage.SingleTextarea, new ScreenBundle() {
+            Command = ScreenCommand.StartContactToCSR
+        });
+    }
+
+    public override void OnScreenResult(ScreenBundle bundle)
+    {
+        if (isDebugging)
+            LogUtil.D(TAG, "OnScreenResult() entered.");
+
+        base.OnScreenResult(bundle);
+    }
+}
