@@ -323,6 +323,10 @@ public class PlayerHost{
 			if(c.Tag=="style" || c.Tag=="script" || c.Tag=="head" || !IsShown(c)){
 				continue;
 			}
+			if(IsImageMark(c)){
+				AppendText(line,"(div."+c.className+")");
+				continue;
+			}
 			if(c.Tag=="input" || c.Tag=="textarea"){
 				Flush(line,lines);
 				string label="[type "+SelectorOf(c)+"] value=\""+c.value+"\"";
@@ -377,10 +381,17 @@ public class PlayerHost{
 				continue;
 			}
 			Element c=(Element)node;
-			if(IsShown(c)){
+			if(IsShown(c) && IsImageMark(c)){
+				sb.Append(" (div.").Append(c.className).Append(')');
+			}else if(IsShown(c)){
 				FlatText(c,sb);
 			}
 		}
+	}
+	
+	/// <summary>An empty div drawn as a picture by its class (e.g. the list's tick, class listview-tick-img): printed by its class.</summary>
+	private static bool IsImageMark(Element e){
+		return e.Tag=="div" && e.className.EndsWith("-img") && !e.ContentNodes.GetEnumerator().MoveNext();
 	}
 	
 	private static void AppendText(StringBuilder line,string text){

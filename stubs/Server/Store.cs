@@ -215,7 +215,7 @@ namespace MelbeRel.Server
             {
                 if (k > 0) sb.Append(';');
                 string text = k < t.Length ? t[k] : string.Empty;
-                sb.AppendFormat(CultureInfo.InvariantCulture, "{0},{1},{2},{3},0", times[k][0], times[k][1], keyNotes[k], text);
+                sb.AppendFormat(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4}", times[k][0], times[k][1], keyNotes[k], text, times[k][1] > Beat ? 2 : 0);
             }
             return new ServerSection
             {

@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using MelbeRel.Server;
 using Xunit;
 
@@ -15,6 +16,9 @@ namespace MelbeRel.Tests
     {
         static readonly string root = Path.Combine(Path.GetTempPath(), "melberel-tests-" + Guid.NewGuid().ToString("N"));
         static ServerApp server;
+
+        /// <summary>The in-process server stand-in (null before the first Start), to check what it stored.</summary>
+        public static ServerApp Server { get { return server; } }
 
         /// <summary>A new game start (fresh data folder unless one is given), after the server stand-in is up.</summary>
         public static PlayerHost Start(string dataDir = null)
@@ -30,6 +34,8 @@ namespace MelbeRel.Tests
                 server = ServerApp.Start(url, Path.Combine(root, "server"));
             }
             Environment.SetEnvironmentVariable("MELBEREL_DATA", dataDir ?? NewDataDir());
+            // A new start in the same process: ScreenBase keeps the old page's help dialog (a new process would not).
+            typeof(ScreenBase).GetField("dialogUsageHelp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             return PlayerHost.Start();
         }
 

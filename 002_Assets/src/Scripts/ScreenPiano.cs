@@ -509,7 +509,9 @@ public class ScreenPiano : ScreenBaseSong
         StaticConfig.TotalSavedPiaoKeys += this.clickKeyCount + this.pressKeyCount;
 
         gameReport.TapCount = this.clickKeyCount + this.pressKeyCount;
+        dataBundle.ResultInt = gameReport.TapCount;
         gameReport.PlayMode = (int)this.EnterPlayCommand;
+        gameReport.SongId = curSong.SongId;
         gameReport.Score = this.totalScore;
         using (SongDatabase db = new SongDatabase())
         {
@@ -1324,7 +1326,7 @@ public class ScreenPiano : ScreenBaseSong
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
         AudioClipKey key;
         string text = string.Empty;
-        if(mod!=0)
+        if(mod!=0 && mod < elementLyricsLineHighlight.childNodes.Count)
         {
             elementLyricsLineHighlight.childNodes[mod].className = "ui-lyrics-word-on";
             return;

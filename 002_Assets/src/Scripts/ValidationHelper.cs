@@ -34,7 +34,7 @@ public class ValidationHelper
 
     public static ValidationSettings NickName = new ValidationSettings
     {
-        ValidationRegex = new Regex("^.{4,15}"),
+        ValidationRegex = new Regex("^.{4,15}$"),
         ValidationMessage = UI.Variables["InvalidNickName"]
     };
 

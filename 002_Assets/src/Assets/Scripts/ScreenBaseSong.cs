@@ -96,9 +96,7 @@ public class ScreenBaseSong : ScreenBase {
 			elemRecordingTime.style.display = "none";
 		}
 		
-		if (gameReport == null) {
 			gameReport = new GameReport();
-		}
 	
 		bool isShowUsage = (PlayerPrefs.GetInt("ShowUsage", 1) == 1);
 		if (isShowUsage)

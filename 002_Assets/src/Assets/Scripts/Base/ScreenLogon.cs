@@ -125,10 +125,5 @@ public class ScreenLogon : ScreenBase
     {
         base.OnClickReturn(uiEvent);
         BaseUI.SwitchLoadingMsgBoxDialog(false);
-
-        // Leaving without a logon: the user stays the guest (as ScreenRegister does when registering fails).
-        StaticConfig.LogonID = StaticConfig.PlayUserLogonID;
-        StaticConfig.LogonPassword = StaticConfig.PlayUserLogonPassword;
-        StaticConfig.CurUserFullName = UI.Variables["PlayUserName"];
     }
 }

@@ -4,7 +4,7 @@ using Melberel.Mobile.Util;
 
 /// <summary>
 /// Member center of a logged-on user: shows the user and leads to ChangePassword and to the customer
-/// service message (SingleTextarea with StartContactToCSR).
+/// service message (SingleTextarea with StartContactToCSR), and to the uploaded shows to share (DownloadedSongs, StartShareShows).
 /// </summary>
 public class ScreenMemberCenter : ScreenBase
 {
@@ -45,6 +45,9 @@ public class ScreenMemberCenter : ScreenBase
         elem = HtmlElement.getElementByAttribute("id", "ToContactCSR");
         if (elem != null) elem.OnClick += OnClickToContactCSR;
 
+        elem = HtmlElement.getElementByAttribute("id", "ToShareShows");
+        if (elem != null) elem.OnClick += OnClickToShareShows;
+
         elemUserName = HtmlElement.getElementByAttribute("id", "MemberCenterUserName");
     }
 
@@ -59,6 +62,14 @@ public class ScreenMemberCenter : ScreenBase
     {
         StartScreen(ScreenPage.SingleTextarea, new ScreenBundle() {
             Command = ScreenCommand.StartContactToCSR
+        });
+    }
+
+    // The member's uploaded recordings, to share one to WeChat (DownloadedSongs returns here in this mode).
+    private void OnClickToShareShows(UIEvent uiEvent)
+    {
+        StartScreen(ScreenPage.DownloadedSongs, new ScreenBundle() {
+            Command = ScreenCommand.StartShareShows
         });
     }
 

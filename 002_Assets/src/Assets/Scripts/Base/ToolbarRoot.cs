@@ -6,6 +6,7 @@ using PowerUI;
 using MelbeRel.Common;
 using Melberel.Mobile.Logic;
 using Melberel.Mobile.Util;
+using MelbeRel.Mobile.Enums;
 
 /// <summary>
 /// The start of the game and the host of the screens (the scene's "ToolbarRoot" object).
@@ -121,8 +122,9 @@ public class ToolbarRoot : MonoBehaviour
     {
         LogUtil.D(TAG, "Start() ENTERED.");
         Loom.Clear();
-        // The kept language first: screens read UI.Variables while they set up.
-        UI.Language = PlayerPrefs.GetString(ScreenLanguage.LanguageSetting, "cn");
+        // The kept language first: screens read UI.Variables while they set up. Until one is kept, English (the view's).
+        UI.Language = PlayerPrefs.GetString(ScreenLanguage.LanguageSetting, "en");
+        UnitySystemUtil.Language = UI.Language == "cn" ? LanguageCode.Chinese : LanguageCode.English;
         ScreenProgress.Init();
         ScreenBase.Initiate();
         SwitchLoadingMsgBox(false);

@@ -1,0 +1,314 @@
+// Issue 5: the piano modes from the Player (jobs 14 classical, 15 arcade, 16 arcade plus, 20 quit, 21 game reports,
+// and job 1's notes count after a game) with a song downloaded through the game's own flow, and the rules they rest on.
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using MelbeRel.Mobile.Model;
+using PowerUI;
+using Xunit;
+
+namespace MelbeRel.Tests
+{
+    [Collection("EngineHost")]
+    public class PianoTests
+    {
+        const int LastRow = 13;        // song 1001 has 14 notes: rows 1..13 after the start row
+        static string template;        // a data folder with song 1001 downloaded (selected), the daily bonus (300 notes) taken
+
+        static string V(string key) { return UI.Variables[key]; }
+
+        /// <summary>The tile to tap in row n with the default fingering 1234 (Classical, Arcade).</summary>
+        static string Tile(int n) { return "#row" + n + "_" + ((n - 1) % 4 + 1); }
+
+        static string Until(PlayerHost p, Func<string, bool> ok, double seconds = 8)
+        {
+            string s = p.Screen();
+            for (int i = 0; i < seconds * 10 && !ok(s); i++) { p.Wait(0.1); s = p.Screen(); }
+            return s;
+        }
+
+        /// <summary>A new start on a copy of the template data (downloads song 1001 the first time).</summary>
+        static PlayerHost StartWithSong(out string data)
+        {
+            if (template == null)
+            {
+                string t = Game.NewDataDir();
+                PlayerHost first = Start(t);
+                first.Run("click #AlertDlgButton0", "wait 0.2", "click #ToDownloadedSongs", "wait 0.3", "click #UsageHelpDlg",
+                    "click #DownloadedSongsToDownload");
+                Until(first, s => s.Contains("rowid=1001"));
+                first.Command("click rowid=1001");
+                Assert.Contains("rowid=1001", Until(first, s => s.Contains("== screen DownloadedSongs") && s.Contains("rowid=1001")));
+                first.Run("back", "wait 0.3");
+                template = t;
+            }
+            data = Game.NewDataDir();
+            Directory.CreateDirectory(data);
+            foreach (string f in Directory.GetFiles(template, "*", SearchOption.AllDirectories))
+            {
+                string to = Path.Combine(data, Path.GetRelativePath(template, f));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(f, to);
+            }
+            return Start(data);
+        }
+
+        static PlayerHost Start(string data)
+        {
+            // ScreenBase caches #UsageHelpDlg once per process (lead's request); a new start has a new view
+            typeof(ScreenBase).GetField("dialogUsageHelp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            return Game.Start(data);
+        }
+
+        /// <summary>Root → a mode: waits for the piano with its help dialog, closes the help.</summary>
+        static string Open(PlayerHost p, string mode)
+        {
+            p.Command("click #" + mode);
+            Assert.Contains("== screen Piano ==", Until(p, s => s.Contains("== screen Piano ==") && s.Contains("#UsageHelpDlg")));
+            return p.Run("click #UsageHelpDlg", "wait 0.1");
+        }
+
+        static int Top(string id)
+        {
+            Element e = UI.document.getElementById(id);
+            return e == null ? -9999 : e.Style.Computed.OffsetTop;
+        }
+
+        /// <summary>A shown ArcadePlus tile holding the given mark, with its top within [min, max).</summary>
+        static Element Marked(string markClass, int min, int max)
+        {
+            foreach (string layer in new[] { "PianoLayer1", "PianoLayer2" })
+            {
+                Element l = UI.document.getElementById(layer);
+                if (l.style.display == "none") continue;
+                foreach (Element e in l.getElementsWithProperty("class", "piano-block"))
+                {
+                    int top = e.Style.Computed.OffsetTop;
+                    if (e.innerHTML == "<div class=\"" + markClass + "\"></div>" && e.style.display != "none"
+                        && e.style.visibility != "hidden" && top >= min && top < max) return e;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The root menu shows this notes count (a line of its own).</summary>
+        static bool Shows(string screen, int notes)
+        {
+            return screen.Contains("== screen RootMenu") && screen.Split('\n').Any(l => l.Trim() == notes.ToString());
+        }
+
+        static int Int(string screen, string label)
+        {
+            return int.Parse(Regex.Match(screen, Regex.Escape(label) + @"\s+(-?\d+)").Groups[1].Value);
+        }
+
+        static int Score(string screen)
+        {
+            return int.Parse(Regex.Match(screen, Regex.Escape(V("Score")).Replace(@"\{0}", @"(-?\d+)")).Groups[1].Value);
+        }
+
+        /// <summary>From the finished game's report: back, no share, to the root.</summary>
+        static string ReportToRoot(PlayerHost p)
+        {
+            string s = p.Run("click #GameReportL2ReturnToParent", "wait 0.3");
+            if (s.Contains("#AlertDlgButton2")) p.Command("click #AlertDlgButton2");
+            return Until(p, x => x.Contains("== screen RootMenu") && !x.Contains("AlertDlg"), 3);
+        }
+
+        [Fact]
+        public void Classical_RightTapsPlayAndScroll_LastTileOpensCountingReport_RootKeepsNotes()
+        {
+            string data;
+            PlayerHost p = StartWithSong(out data);
+            int notes = StaticConfig.TotalSavedPiaoKeys;
+            string s = Open(p, "ModeClassical");
+            Assert.Contains(V("Start"), s);
+            Assert.Contains("#row2_", s);
+            Assert.DoesNotContain("#row3_", s);
+
+            Assert.Contains("#row3_", p.Run("click key=start", "wait 0.2"));
+            for (int n = 1; n <= LastRow; n++)
+            {
+                s = p.Run("click " + Tile(n), n < LastRow ? "wait 0.35" : "screen");
+                if (n <= LastRow - 4)
+                {
+                    Assert.Contains("#row" + (n + 3) + "_", s);                                  // scrolled one row
+                    Assert.DoesNotContain("#row" + (n + 4) + "_", s);
+                }
+                if (n > 1 && n < LastRow)
+                    Assert.Equal(n - 1, SystemManager.MusicInstance.CurClipIndex);                // its part of the song plays
+            }
+            var shown = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < 40; i++, p.Wait(0)) if ((s = p.Screen()).Contains("== screen GameReportL2 ==")) shown.Add(Score(s));
+            Assert.True(shown.Distinct().Count() > 1, "score counts up: " + string.Join(",", shown.Distinct()));
+            s = p.Screen();
+            string[] types = ScreenGameReport.GetReportsTypes();
+            Assert.Equal(0, Int(s, types[2]));
+            int offset = Int(s, V("TimeOffset"));
+            Assert.Equal(Math.Max(500, 14 * 300 - 1000 * Int(s, types[3]) - 500 * offset), Score(s));   // score sum
+
+            ReportToRoot(p);
+            Assert.True(Shows(Until(p, x => Shows(x, notes + 14), 2), notes + 14));
+            Assert.True(Shows(Start(data).Screen(), notes + 14));                                   // kept across starts
+        }
+
+        [Fact]
+        public void Classical_WrongTileFails_OtherRowsIgnored_ReviveCostsNotesAndIsRefusedWithout()
+        {
+            string data;
+            PlayerHost p = StartWithSong(out data);
+            Assert.Equal(300, StaticConfig.TotalSavedPiaoKeys);
+            Open(p, "ModeClassical");
+            string s = p.Run("click key=start", "wait 0.2", "click #row1_1", "wait 0.2", "click #row3_4", "wait 0.2");
+            Assert.DoesNotContain("GameFailedDlg", s);                                              // not the target row: ignored
+            Assert.DoesNotContain("#row5_", s);
+
+            s = p.Run("click #row2_1", "wait 0.2");                                                 // wrong tile of the target row
+            Assert.Contains("== dialog GameFailedDlg ==", s);
+            Assert.Equal("#ff0000", UI.document.getElementById("row2_1").style.backgroundColor.TrimEnd(';'));
+            s = p.Run("click #GameFailedContinue", "wait 0.1");
+            Assert.Contains(string.Format(V("ReviveNeedNote"), 300), s);
+            s = p.Run("click #AlertDlgButton1", "wait 0.2");                                       // ensure: revive
+            Assert.Equal(0, StaticConfig.TotalSavedPiaoKeys);
+            Assert.DoesNotContain("GameFailedDlg", s);
+            s = p.Run("click #row2_2", "wait 0.3");                                                 // plays on
+            Assert.Contains("#row5_", s);
+
+            s = p.Run("click #row3_1", "wait 0.2", "click #GameFailedContinue", "wait 0.1");
+            Assert.Contains(string.Format(V("NotEnoughNotesToRevive"), 300), s);
+            s = p.Run("click #AlertDlgButton0", "wait 0.1");
+            s = Until(p, x => x.Contains("== screen RootMenu"), 3);
+            Assert.Equal(3, StaticConfig.TotalSavedPiaoKeys);                                       // start + 2 right taps
+            Assert.True(Shows(Until(p, x => Shows(x, 3), 2), 3));
+        }
+
+        [Fact]
+        public void Arcade_StartMovesMusicAndRows_TappingThePassingTilesReachesTheReport()
+        {
+            string data;
+            PlayerHost p = StartWithSong(out data);
+            Open(p, "ModeArchade");
+            p.Run("click key=start", "wait 1");
+            Assert.True(SystemManager.MusicInstance.GetAudioTime() > 1f);
+            Assert.Contains("#row3_", Until(p, x => x.Contains("#row3_"), 2));                       // rows moved by themselves
+            for (int n = 1; n <= LastRow; n++)
+            {
+                int row = n;
+                Until(p, x => Top("row" + row) >= 640 || (row == LastRow && Top("row" + row) >= 0) || x.Contains("GameFailedDlg"), 4);
+                string s = p.Run("click " + Tile(n));
+                Assert.DoesNotContain("GameFailedDlg", s);
+            }
+            string r = Until(p, x => x.Contains("== screen GameReportL2"), 3);
+            Assert.Contains(ScreenGameReport.GetReportsTypes()[2] + " 0", r);
+        }
+
+        [Fact]
+        public void Arcade_FallingFourRowsBehindFails()
+        {
+            string data;
+            PlayerHost p = StartWithSong(out data);
+            Open(p, "ModeArchade");
+            string s = p.Run("click key=start", "wait 1.6");
+            Assert.DoesNotContain("GameFailedDlg", s);
+            Assert.Contains("#row4_", s);
+            s = Until(p, x => x.Contains("GameFailedDlg"), 3);
+            Assert.Contains("== dialog GameFailedDlg ==", s);
+            Assert.Contains("#row6_", s);                                                            // 4 rows moved past the target
+        }
+
+        [Fact]
+        public void ArcadePlus_Autoplays_TapAndHoldScore_EndOpensReport()
+        {
+            string data;
+            PlayerHost p = StartWithSong(out data);
+            Open(p, "ModeArchadePlus");
+            int taps = 0, holds = 0;
+            string s = p.Screen();
+            for (int i = 0; i < 150 && !s.Contains("== screen GameReportL2"); i++)
+            {
+                Element hold = holds == 0 ? Marked("piano-key-hold", 315, 645) : null;
+                Element tap = Marked("piano-key-char", 316, 965);
+                if (hold != null) { p.Command("hold #" + hold.id + " 1.2"); holds++; }
+                else if (tap != null && taps < 3)
+                {
+                    p.Command("click #" + tap.id);
+                    Assert.Equal("none", tap.style.display);                                        // the tile is cleared
+                    taps++;
+                }
+                else p.Wait(0.1);
+                s = p.Screen();
+            }
+            Assert.True(taps == 3 && holds == 1, "taps " + taps + ", holds " + holds);
+            s = Until(p, x => x.Contains("== screen GameReportL2"), 3);
+            Assert.Contains(V("TapHits") + " 3", s);
+            Assert.Contains(V("HoldHits") + " 1", s);
+            Until(p, x => Score(x) == 1000, 2);
+            Assert.Equal(3 * 300 + 100, Score(p.Screen()));
+            ReportToRoot(p);
+            Assert.True(Shows(Until(p, x => Shows(x, 304), 2), 304));
+        }
+
+        [Fact]
+        public void Quit_BackOrTopRowAsks_CancelPlaysOn_EnsureReturnsWithNotes()
+        {
+            string data;
+            PlayerHost p = StartWithSong(out data);
+            Open(p, "ModeClassical");
+            string s = p.Run("click key=start", "wait 0.2", "click #row1_1", "wait 0.2", "back", "wait 0.1");
+            Assert.Contains(V("ConfirmToQuit"), s);
+            s = p.Run("click #AlertDlgButton0", "wait 0.1", "click #row2_2", "wait 0.3");          // cancel: plays on
+            Assert.Contains("#row5_", s);
+            p.Run("back", "wait 0.1", "click #AlertDlgButton1");                                   // ensure
+            Assert.True(Shows(Until(p, x => x.Contains("== screen RootMenu") && Shows(x, 303), 3), 303));
+
+            Open(p, "ModeArchadePlus");
+            p.Wait(0.6);
+            Element top = null;
+            Until(p, x => (top = TopRowTile()) != null, 2);
+            s = p.Run("click #" + top.id, "wait 0.1");
+            Assert.Contains(V("ConfirmToQuit"), s);
+            s = p.Run("click #AlertDlgButton1", "wait 0.3");
+            Assert.Contains("== screen RootMenu", Until(p, x => x.Contains("== screen RootMenu"), 3));
+        }
+
+        static Element TopRowTile()
+        {
+            foreach (string layer in new[] { "PianoLayer1", "PianoLayer2" })
+                foreach (Element e in UI.document.getElementById(layer).getElementsWithProperty("class", "piano-block"))
+                    if (e.Style.Computed.OffsetTop >= 0 && e.Style.Computed.OffsetTop < 5 && UI.document.getElementById(layer).style.display != "none") return e;
+            return null;
+        }
+
+        [Fact]
+        public void GameReports_ListTheEightStatistics_AggregatedPerSongOverGames()
+        {
+            string data;
+            PlayerHost p = StartWithSong(out data);
+            // game 1: start, one right tap, a wrong tap, finish; game 2: start, a wrong tap, finish
+            Open(p, "ModeClassical");
+            p.Run("click key=start", "wait 0.2", "click #row1_1", "wait 0.2", "click #row2_3", "wait 0.1", "click #GameFailedFinish");
+            Until(p, x => x.Contains("== screen RootMenu"), 3);
+            Open(p, "ModeClassical");
+            p.Run("click key=start", "wait 0.2", "click #row1_2", "wait 0.1", "click #GameFailedFinish");
+            Until(p, x => x.Contains("== screen RootMenu"), 3);
+
+            string s = p.Run("click #ToSettings", "wait 0.3", "click #ToGameReport", "wait 0.3");
+            string[] types = ScreenGameReport.GetReportsTypes();
+            for (int i = 0; i < 8; i++) Assert.Contains("[click rowid=" + (i + 1) + "] " + types[i], s);
+            string song = "Twinkle Twinkle Little Star";
+            int[] expected = { 2, -1, 2, 0, 3 };                                                     // games, -, wrong taps, too fast, taps
+            for (int i = 0; i < expected.Length; i++)
+            {
+                if (expected[i] < 0) continue;
+                s = p.Run("click rowid=" + (i + 1), "wait 0.3");
+                Assert.Contains("== screen GameReportL2", s);
+                Assert.Contains(types[i], s);
+                Assert.Contains(song + " " + expected[i], s);
+                p.Run("click #GameReportL2ReturnToParent", "wait 0.3");
+            }
+            s = p.Run("click rowid=2", "wait 0.3");
+            Assert.Contains("1234 2", s);                                                            // fingering used
+        }
+    }
+}
