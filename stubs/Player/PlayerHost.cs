@@ -186,7 +186,7 @@ public class PlayerHost{
 		return false;
 	}
 	
-	/// <summary>Displayed, not hidden, and not entirely left, right or above the screen.</summary>
+	/// <summary>Displayed, not hidden, and not entirely left, right, above or below the screen.</summary>
 	private static bool IsShown(Element e){
 		ComputedStyle cs=e.Style.Computed;
 		if(cs.Display==DisplayType.None || cs.Visibility==VisibilityType.Hidden){
@@ -194,7 +194,7 @@ public class PlayerHost{
 		}
 		int w=Math.Max(cs.PixelWidth,1);
 		int h=Math.Max(cs.PixelHeight,1);
-		return cs.OffsetLeft+w>0 && cs.OffsetLeft<UnityEngine.Screen.width && cs.OffsetTop+h>0;
+		return cs.OffsetLeft+w>0 && cs.OffsetLeft<UnityEngine.Screen.width && cs.OffsetTop+h>0 && cs.OffsetTop<UnityEngine.Screen.height;
 	}
 	
 	private static Element Find(string selector){
@@ -342,7 +342,8 @@ public class PlayerHost{
 				FlatText(c,inner);
 				string label=Collapse(inner.ToString());
 				if(label.Length==0){
-					label="("+c.Tag+(c.className.Length>0 ? "."+c.className : "")+")";
+					string color=c.style.backgroundColor.TrimEnd(';');
+					label="("+c.Tag+(c.className.Length>0 ? "."+c.className : "")+(color.Length>0 ? " "+color : "")+")";
 				}
 				lines.Add("[click "+SelectorOf(c)+"] "+label);
 				RenderClickablesIn(c,lines);
@@ -389,9 +390,10 @@ public class PlayerHost{
 		}
 	}
 	
-	/// <summary>An empty div drawn as a picture by its class (e.g. the list's tick, class listview-tick-img): printed by its class.</summary>
+	/// <summary>An empty div drawn as a picture by its class (e.g. the list's tick, class listview-tick-img; a piano tile's
+	/// piano-key-char / piano-key-hold / piano-key-hold-grey): printed by its class.</summary>
 	private static bool IsImageMark(Element e){
-		return e.Tag=="div" && e.className.EndsWith("-img") && !e.ContentNodes.GetEnumerator().MoveNext();
+		return e.Tag=="div" && (e.className.EndsWith("-img") || e.className.StartsWith("piano-key-")) && !e.ContentNodes.GetEnumerator().MoveNext();
 	}
 	
 	private static void AppendText(StringBuilder line,string text){

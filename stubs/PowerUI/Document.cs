@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using HtmlAgilityPack;
 using PowerUI.Css;
 
@@ -182,7 +183,7 @@ namespace PowerUI{
 					if(node.ParentNode!=null && (node.ParentNode.Name=="style" || node.ParentNode.Name=="script")){
 						return text;
 					}
-					return HtmlEntity.DeEntitize(text);
+					return LanguageText.Has(text) ? (object)new LanguageText(text) : HtmlEntity.DeEntitize(text);
 				case HtmlNodeType.Element:
 					Element e=new Element(document,node.Name);
 					foreach(HtmlAttribute a in node.Attributes){
@@ -198,6 +199,37 @@ namespace PowerUI{
 				default:
 					return null;
 			}
+		}
+		
+	}
+	
+	/// <summary>Text of the markup that holds language variables (&amp;Key; where Key is no HTML entity): reads as
+	/// UI.Variables[Key] of the current language (so it follows UI.Language), other entities decoded; keeps its markup.</summary>
+	internal class LanguageText{
+		
+		private static readonly Regex Reference=new Regex("&(#?[A-Za-z0-9_]+);");
+		public readonly string Markup;
+		
+		public LanguageText(string markup){
+			Markup=markup;
+		}
+		
+		public static bool Has(string markup){
+			foreach(Match m in Reference.Matches(markup)){
+				if(IsVariable(m)){
+					return true;
+				}
+			}
+			return false;
+		}
+		
+		private static bool IsVariable(Match m){
+			string name=m.Groups[1].Value;
+			return name[0]!='#' && !HtmlEntity.EntityValue.ContainsKey(name);
+		}
+		
+		public override string ToString(){
+			return Reference.Replace(Markup,m=>IsVariable(m) ? UI.Variables[m.Groups[1].Value] : HtmlEntity.DeEntitize(m.Value));
 		}
 		
 	}

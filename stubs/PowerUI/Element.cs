@@ -206,9 +206,13 @@ namespace PowerUI{
 			}
 		}
 		
-		/// <summary>Child nodes in order: Element or string (text).</summary>
+		/// <summary>Child nodes in order: Element or string (text; language variables read in the current language).</summary>
 		public IEnumerable<object> ContentNodes{
-			get{ return content; }
+			get{
+				foreach(object node in content){
+					yield return node is LanguageText ? node.ToString() : node;
+				}
+			}
 		}
 		
 		public void removeChild(Element child){
@@ -278,6 +282,10 @@ namespace PowerUI{
 					e.WriteOuter(sb);
 					continue;
 				}
+				if(node is LanguageText){
+					sb.Append(((LanguageText)node).Markup);
+					continue;
+				}
 				string text=(string)node;
 				if(text.Trim().Length==0){
 					continue;
@@ -292,7 +300,7 @@ namespace PowerUI{
 				if(e!=null){
 					e.WriteText(sb);
 				}else{
-					sb.Append((string)node);
+					sb.Append(node);
 				}
 			}
 		}

@@ -15,10 +15,13 @@ namespace PowerUI{
 		/// <summary>Texts of the current language; a missing key reads as the key.</summary>
 		public static FullVariableSet Variables=new FullVariableSet();
 		
-		/// <summary>The language code ("en", "cn"); setting it loads that language's texts.</summary>
+		/// <summary>The language code ("en", "cn"); setting it loads that language's texts (the page's &amp;Key; labels follow).</summary>
 		public static string Language{
 			get{ return Variables.Code; }
-			set{ Variables.Load(value); }
+			set{
+				Variables.Load(value);
+				document.LayoutDirty=true;
+			}
 		}
 		
 		/// <summary>Shows the given page (a full HTML page whose &lt;style&gt; holds its CSS) as a new document.</summary>

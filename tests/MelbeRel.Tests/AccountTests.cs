@@ -232,7 +232,7 @@ namespace MelbeRel.Tests
             s = OnScreen(p, "DownloadedSongs");
             Assert.Contains("rowid=" + k.ID, s);
             s = p.Run("click rowid=" + k.ID, "wait 0.3", "click #SingleTextareaSubmit");
-            Assert.Contains("== screen SingleTextarea ==", s);                  // no intro yet
+            Assert.Contains(Required("Intro"), s);                               // no intro yet
             p.Run("back", "wait 0.4");
             Upload(p, k, "My first show");
 

@@ -39,6 +39,52 @@ namespace MelbeRel.Tests
             return PlayerHost.Start();
         }
 
+        static string songTemplate;
+
+        /// <summary>A new start on the root menu whose data holds server song 1001 downloaded (so selected) through the
+        /// game's own flow and the daily bonus taken (300 notes): downloaded once into a template folder, copied per start.</summary>
+        public static PlayerHost StartWithDownloadedSong(out string dataDir)
+        {
+            if (songTemplate == null)
+            {
+                string t = NewDataDir();
+                PlayerHost first = Start(t);
+                first.Run("click #AlertDlgButton0", "wait 0.2", "click #ToDownloadedSongs", "wait 0.3", "click #UsageHelpDlg",
+                    "click #DownloadedSongsToDownload");
+                WaitFor(first, "rowid=1001");
+                first.Command("click rowid=1001");
+                if (!WaitFor(first, "== screen DownloadedSongs", "rowid=1001"))
+                    throw new InvalidOperationException("song 1001 was not downloaded");
+                first.Run("back", "wait 0.3");
+                songTemplate = t;
+            }
+            dataDir = NewDataDir();
+            foreach (string f in Directory.GetFiles(songTemplate, "*", SearchOption.AllDirectories))
+            {
+                string to = Path.Combine(dataDir, Path.GetRelativePath(songTemplate, f));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(f, to);
+            }
+            return Start(dataDir);
+        }
+
+        public static PlayerHost StartWithDownloadedSong()
+        {
+            string dataDir;
+            return StartWithDownloadedSong(out dataDir);
+        }
+
+        static bool WaitFor(PlayerHost p, params string[] texts)
+        {
+            for (int i = 0; i < 80; i++)
+            {
+                string s = p.Screen();
+                if (Array.TrueForAll(texts, s.Contains)) return true;
+                p.Wait(0.1);
+            }
+            return false;
+        }
+
         public static string NewDataDir()
         {
             return Path.Combine(root, Guid.NewGuid().ToString("N"));

@@ -18,14 +18,8 @@ namespace MelbeRel.Tests
         /// <summary>A new start with the first server song downloaded (and so selected), back on the root menu.</summary>
         private static PlayerHost StartWithDownloadedSong()
         {
-            PlayerHost player = Game.Start();
-            player.Run("click #AlertDlgButton0", "wait 1",
-                "click #ToDownloadedSongs", "wait 0.5", "click #UsageHelpDlg", "wait 0.3",
-                "click #DownloadedSongsToDownload", "wait 2", "click rowid=" + SongId, "wait 4");
-            string screen = player.Run("back", "wait 0.5");
-            if (!screen.Contains("== screen RootMenu =="))
-                screen = player.Run("back", "wait 0.5");
-            Assert.Contains("== screen RootMenu ==", screen);
+            PlayerHost player = Game.StartWithDownloadedSong();
+            Assert.Contains("== screen RootMenu ==", player.Screen());
             return player;
         }
 

@@ -1,7 +1,6 @@
 // Issue 5: the piano modes from the Player (jobs 14 classical, 15 arcade, 16 arcade plus, 20 quit, 21 game reports,
 // and job 1's notes count after a game) with a song downloaded through the game's own flow, and the rules they rest on.
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using MelbeRel.Mobile.Model;
@@ -14,7 +13,6 @@ namespace MelbeRel.Tests
     public class PianoTests
     {
         const int LastRow = 13;        // song 1001 has 14 notes: rows 1..13 after the start row
-        static string template;        // a data folder with song 1001 downloaded (selected), the daily bonus (300 notes) taken
 
         static string V(string key) { return UI.Variables[key]; }
 
@@ -26,39 +24,6 @@ namespace MelbeRel.Tests
             string s = p.Screen();
             for (int i = 0; i < seconds * 10 && !ok(s); i++) { p.Wait(0.1); s = p.Screen(); }
             return s;
-        }
-
-        /// <summary>A new start on a copy of the template data (downloads song 1001 the first time).</summary>
-        static PlayerHost StartWithSong(out string data)
-        {
-            if (template == null)
-            {
-                string t = Game.NewDataDir();
-                PlayerHost first = Start(t);
-                first.Run("click #AlertDlgButton0", "wait 0.2", "click #ToDownloadedSongs", "wait 0.3", "click #UsageHelpDlg",
-                    "click #DownloadedSongsToDownload");
-                Until(first, s => s.Contains("rowid=1001"));
-                first.Command("click rowid=1001");
-                Assert.Contains("rowid=1001", Until(first, s => s.Contains("== screen DownloadedSongs") && s.Contains("rowid=1001")));
-                first.Run("back", "wait 0.3");
-                template = t;
-            }
-            data = Game.NewDataDir();
-            Directory.CreateDirectory(data);
-            foreach (string f in Directory.GetFiles(template, "*", SearchOption.AllDirectories))
-            {
-                string to = Path.Combine(data, Path.GetRelativePath(template, f));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(f, to);
-            }
-            return Start(data);
-        }
-
-        static PlayerHost Start(string data)
-        {
-            // ScreenBase caches #UsageHelpDlg once per process (lead's request); a new start has a new view
-            typeof(ScreenBase).GetField("dialogUsageHelp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
-            return Game.Start(data);
         }
 
         /// <summary>Root → a mode: waits for the piano with its help dialog, closes the help.</summary>
@@ -120,16 +85,18 @@ namespace MelbeRel.Tests
         public void Classical_RightTapsPlayAndScroll_LastTileOpensCountingReport_RootKeepsNotes()
         {
             string data;
-            PlayerHost p = StartWithSong(out data);
+            PlayerHost p = Game.StartWithDownloadedSong(out data);
             int notes = StaticConfig.TotalSavedPiaoKeys;
             string s = Open(p, "ModeClassical");
             Assert.Contains(V("Start"), s);
             Assert.Contains("#row2_", s);
             Assert.DoesNotContain("#row3_", s);
 
-            Assert.Contains("#row3_", p.Run("click key=start", "wait 0.2"));
+            s = p.Run("click key=start", "wait 0.2");
+            Assert.Contains("#row3_", s);
             for (int n = 1; n <= LastRow; n++)
             {
+                Assert.Contains("[click " + Tile(n) + "] (div.piano-block #7233ff)", s);                // the theme-coloured target
                 s = p.Run("click " + Tile(n), n < LastRow ? "wait 0.35" : "screen");
                 if (n <= LastRow - 4)
                 {
@@ -150,14 +117,14 @@ namespace MelbeRel.Tests
 
             ReportToRoot(p);
             Assert.True(Shows(Until(p, x => Shows(x, notes + 14), 2), notes + 14));
-            Assert.True(Shows(Start(data).Screen(), notes + 14));                                   // kept across starts
+            Assert.True(Shows(Game.Start(data).Screen(), notes + 14));                                   // kept across starts
         }
 
         [Fact]
         public void Classical_WrongTileFails_OtherRowsIgnored_ReviveCostsNotesAndIsRefusedWithout()
         {
             string data;
-            PlayerHost p = StartWithSong(out data);
+            PlayerHost p = Game.StartWithDownloadedSong(out data);
             Assert.Equal(300, StaticConfig.TotalSavedPiaoKeys);
             Open(p, "ModeClassical");
             string s = p.Run("click key=start", "wait 0.2", "click #row1_1", "wait 0.2", "click #row3_4", "wait 0.2");
@@ -166,7 +133,7 @@ namespace MelbeRel.Tests
 
             s = p.Run("click #row2_1", "wait 0.2");                                                 // wrong tile of the target row
             Assert.Contains("== dialog GameFailedDlg ==", s);
-            Assert.Equal("#ff0000", UI.document.getElementById("row2_1").style.backgroundColor.TrimEnd(';'));
+            Assert.Contains("[click #row2_1] (div.piano-block #ff0000)", s);
             s = p.Run("click #GameFailedContinue", "wait 0.1");
             Assert.Contains(string.Format(V("ReviveNeedNote"), 300), s);
             s = p.Run("click #AlertDlgButton1", "wait 0.2");                                       // ensure: revive
@@ -187,7 +154,7 @@ namespace MelbeRel.Tests
         public void Arcade_StartMovesMusicAndRows_TappingThePassingTilesReachesTheReport()
         {
             string data;
-            PlayerHost p = StartWithSong(out data);
+            PlayerHost p = Game.StartWithDownloadedSong(out data);
             Open(p, "ModeArchade");
             p.Run("click key=start", "wait 1");
             Assert.True(SystemManager.MusicInstance.GetAudioTime() > 1f);
@@ -204,24 +171,27 @@ namespace MelbeRel.Tests
         }
 
         [Fact]
-        public void Arcade_FallingFourRowsBehindFails()
+        public void Arcade_TapsAheadHoldTheRows_FallingFourRowsBehindFails()
         {
             string data;
-            PlayerHost p = StartWithSong(out data);
+            PlayerHost p = Game.StartWithDownloadedSong(out data);
             Open(p, "ModeArchade");
-            string s = p.Run("click key=start", "wait 1.6");
+            string s = p.Run("click key=start", "click #row1_1", "click #row2_2", "wait 1.3");   // taps ahead: rows wait
+            Assert.DoesNotContain("#row3_", s);
+            s = p.Run("wait 1");
             Assert.DoesNotContain("GameFailedDlg", s);
-            Assert.Contains("#row4_", s);
-            s = Until(p, x => x.Contains("GameFailedDlg"), 3);
+            Assert.Contains("#row4_", s);                                                            // then the music moves them
+            s = Until(p, x => x.Contains("GameFailedDlg"), 4);
             Assert.Contains("== dialog GameFailedDlg ==", s);
             Assert.Contains("#row6_", s);                                                            // 4 rows moved past the target
+            Assert.DoesNotContain("#row7_", s);
         }
 
         [Fact]
         public void ArcadePlus_Autoplays_TapAndHoldScore_EndOpensReport()
         {
             string data;
-            PlayerHost p = StartWithSong(out data);
+            PlayerHost p = Game.StartWithDownloadedSong(out data);
             Open(p, "ModeArchadePlus");
             int taps = 0, holds = 0;
             string s = p.Screen();
@@ -253,7 +223,7 @@ namespace MelbeRel.Tests
         public void Quit_BackOrTopRowAsks_CancelPlaysOn_EnsureReturnsWithNotes()
         {
             string data;
-            PlayerHost p = StartWithSong(out data);
+            PlayerHost p = Game.StartWithDownloadedSong(out data);
             Open(p, "ModeClassical");
             string s = p.Run("click key=start", "wait 0.2", "click #row1_1", "wait 0.2", "back", "wait 0.1");
             Assert.Contains(V("ConfirmToQuit"), s);
@@ -284,7 +254,7 @@ namespace MelbeRel.Tests
         public void GameReports_ListTheEightStatistics_AggregatedPerSongOverGames()
         {
             string data;
-            PlayerHost p = StartWithSong(out data);
+            PlayerHost p = Game.StartWithDownloadedSong(out data);
             // game 1: start, one right tap, a wrong tap, finish; game 2: start, a wrong tap, finish
             Open(p, "ModeClassical");
             p.Run("click key=start", "wait 0.2", "click #row1_1", "wait 0.2", "click #row2_3", "wait 0.1", "click #GameFailedFinish");

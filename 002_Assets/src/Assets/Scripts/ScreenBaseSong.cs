@@ -470,7 +470,7 @@ protected virtual void OnLoadedAudioClipBundle() {
                   this.loader4AssetBundle.Obj);
 	}
 	
-    SystemManager.MusicInstance.SetCachedSound(this.loader4AssetBundle.Obj as AudioClip);
+    SystemManager.MusicInstance.SetCachedSound(curKaraoke != null ? MelbeRel.Mobile.Utilities.WaveHelper.Load(Path.Combine(UnitySystemUtil.LocalFileDir, curKaraoke.WavPath)) : this.loader4AssetBundle.Obj as AudioClip);
     AudioFilePlayer.IsAudioDataLoadedOK = true;
     ScreenLoading.Instance.SetLoadAudioProgress(1);
 }

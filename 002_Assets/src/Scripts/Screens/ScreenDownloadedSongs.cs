@@ -173,8 +173,6 @@ public class ScreenDownloadedSongs : ScreenDataList
 
 
         base.OnStartScreen(bundle);
-
-        this.elemButtonPractisedSongs.style.display = "none";
     }
 
     public override void SetEventHandlers()

@@ -48,6 +48,8 @@ public class ScreenLoading : ScreenBaseProgress
         base.OnStartScreen(bundle);
 
         playCommand = bundle.Command == ScreenCommand.StartLoading ? (ScreenCommand)bundle.CommandInt : bundle.Command;
+        if (bundle.Command != ScreenCommand.StartLoading)
+            ScreenDownloadedSongs.LocalKaraokeId = 0;   // a mode from the root plays the selected songs, not a recording
         isListCommand = playCommand == ScreenCommand.StartDownloadedSongs
             || playCommand == ScreenCommand.StartFullNotes
             || playCommand == ScreenCommand.StartUploadProgress;

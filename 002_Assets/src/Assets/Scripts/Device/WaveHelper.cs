@@ -127,6 +127,19 @@ namespace MelbeRel.Mobile.Utilities
             ConvertedPercent = 1f;
         }
 
+        /// <summary>A WAV file written here (16-bit PCM) as an AudioClip: a kept recording to play back.</summary>
+        public static AudioClip Load(string path)
+        {
+            byte[] b = File.ReadAllBytes(path);
+            int channels = BitConverter.ToInt16(b, 22);
+            float[] samples = new float[BitConverter.ToInt32(b, 40) / 2];
+            for (int i = 0; i < samples.Length; i++)
+                samples[i] = BitConverter.ToInt16(b, HeaderSize + i * 2) / 32768f;
+            AudioClip clip = AudioClip.Create(Path.GetFileNameWithoutExtension(path), samples.Length / channels, channels, BitConverter.ToInt32(b, 24), false);
+            clip.SetData(samples, 0);
+            return clip;
+        }
+
         private static void WriteSample(byte[] dst, int offset, float sample)
         {
             if (sample > 1f) sample = 1f;

@@ -321,8 +321,7 @@ public class ScreenBase {
             yield break;
         }
         yield return ToolbarRoot.Instance.StartCoroutine(Wait.WaitForSecRealtime(0.1f));
-        if (SystemManager.MicrophoneInstance.RecordingStoppedCallBack == null) 
-            SystemManager.MicrophoneInstance.RecordingStoppedCallBack += OnRecordingStopped;
+        SystemManager.MicrophoneInstance.RecordingStoppedCallBack = OnRecordingStopped;
         SystemManager.MicrophoneInstance.StopRecording();
     }
     public static void SwitchFullScreenAlertMsg(bool show, string msg) {

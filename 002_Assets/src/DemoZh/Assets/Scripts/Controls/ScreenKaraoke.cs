@@ -1053,5 +1053,9 @@ public class ScreenKaraoke : ScreenBaseSong
                 });
             return;
         }
+        if (bundle.Command == ScreenCommand.StartLoading)
+        {
+            InitPlayingSongData();
+        }
     }
 }
