@@ -1,102 +1,214 @@
-// Jobs 17 and 18 from the Player: Play (the music plays and the lyrics are highlighted in time with it) and
-// SingInShow (the voice is recorded while the backing track plays; the end keeps a WAV and an MP3 as a Karaoke row).
+// Issue 6, jobs 17-19 from the Player: Play (lyrics highlighted in time with the music, a tap pauses and resumes,
+// the end plays the next selected song), SingInShow and SingInTap (the voice recorded while the song plays; the end
+// shows the merge progress and keeps a WAV and an MP3 of the microphone's samples as a Karaoke row, listed on the
+// shows / practised tab of "My recordings", where a tap plays it back); then the rules the recordings rest on.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using MelbeRel.Common;
 using MelbeRel.Mobile.DB;
+using MelbeRel.Mobile.Enums;
 using Melberel.Mobile.Util;
 using PowerUI;
 using Xunit;
 
 namespace MelbeRel.Tests
 {
+    [Collection("EngineHost")]
     public class KaraokeJobTests
     {
-        private const int SongId = 1001;
+        static string V(string key) { return UI.Variables[key]; }
 
-        /// <summary>A new start with the first server song downloaded (and so selected), back on the root menu.</summary>
-        private static PlayerHost StartWithDownloadedSong()
+        static string Until(PlayerHost p, Func<string, bool> ok, double seconds = 15)
         {
-            PlayerHost player = Game.StartWithDownloadedSong();
-            Assert.Contains("== screen RootMenu ==", player.Screen());
-            return player;
+            string s = p.Screen();
+            for (int i = 0; i < seconds * 10 && !ok(s); i++) { p.Wait(0.1); s = p.Screen(); }
+            return s;
         }
 
-        private static int CountHighlighted()
+        /// <summary>A tap (e.g. root → a mode): waits for its screen with the help dialog, closes the help.</summary>
+        static string Open(PlayerHost p, string sel, string page)
+        {
+            p.Command("click " + sel);
+            Assert.Contains("#UsageHelpDlg", Until(p, s => s.Contains("== screen " + page + " ==") && s.Contains("#UsageHelpDlg"), 5));
+            return p.Run("click #UsageHelpDlg", "wait 0.2");
+        }
+
+        static string Root(PlayerHost p) { return Until(p, s => s.StartsWith("== screen RootMenu") && !s.Contains("AlertDlg")); }
+
+        static int CountHighlighted()
         {
             string html = UI.document.getElementById("KOLyricsLayer1").innerHTML + UI.document.getElementById("KOLyricsLayer2").innerHTML;
-            int n = 0;
-            for (int i = html.IndexOf("ui-lyrics-word-on"); i >= 0; i = html.IndexOf("ui-lyrics-word-on", i + 1)) n++;
-            return n;
+            return html.Split("ui-lyrics-word-on").Length - 1;
+        }
+
+        static Karaoke[] Recordings()
+        {
+            using (SongDatabase db = new SongDatabase())
+                return db.KaraokeGetAllOfCategoryInPageToSong(1, 0, KaraokeType.Show, KaraokeStatus.All)
+                    .Concat(db.KaraokeGetAllOfCategoryInPageToSong(1, 0, KaraokeType.Practise, KaraokeStatus.All))
+                    .Select(s => db.KaraokeGetByKaraokeId(s.ID, false)).OrderBy(k => k.ID).ToArray();
+        }
+
+        /// <summary>The kept WAV: its seconds, after checking it holds the microphone stand-in's 220 Hz voice; and the MP3 beside it.</summary>
+        static float CheckFiles(Karaoke k)
+        {
+            byte[] wav = File.ReadAllBytes(Path.Combine(UnitySystemUtil.LocalFileDir, k.WavPath));
+            int rate = BitConverter.ToInt32(wav, 24), samples = BitConverter.ToInt32(wav, 40) / 2, rises = 0;
+            bool low = false;
+            for (int i = 0; i < samples; i++)
+            {
+                short v = BitConverter.ToInt16(wav, 44 + 2 * i);
+                if (v < -4000) low = true;
+                else if (v > 4000 && low) { rises++; low = false; }
+            }
+            float seconds = samples / (float)rate;
+            Assert.InRange(rises / seconds, 200f, 240f);
+            byte[] mp3 = File.ReadAllBytes(Path.Combine(UnitySystemUtil.LocalFileDir, k.AudioPath));
+            Assert.Equal(0xFF, mp3[0]);                                                                   // MPEG frame sync
+            Assert.Equal(0xE0, mp3[1] & 0xE0);
+            Assert.InRange(mp3.Length, (int)(seconds * 2000 * 0.8), (int)(seconds * 2000 * 1.3) + 1000);  // 16 kbps
+            return seconds;
+        }
+
+        /// <summary>Root → My recordings → a tab: the screen listing the recordings of that tab.</summary>
+        static string Tab(PlayerHost p, string button)
+        {
+            p.Run("click #ToMyRecordings", "wait 0.5");
+            return p.Run("click #" + button, "wait 0.3");
+        }
+
+        /// <summary>Taps 1..last tiles of song 1001 (default fingering 1234) after the start tile.</summary>
+        static string TapTiles(PlayerHost p, int last)
+        {
+            p.Run("click key=start", "wait 0.3");
+            string s = null;
+            for (int n = 1; n <= last; n++)
+                s = p.Run("click #row" + n + "_" + ((n - 1) % 4 + 1), n < last ? "wait 0.35" : "screen");
+            return s;
         }
 
         [Fact]
-        public void Play_HighlightsTheLyricsInTimeWithTheMusic()
+        public void Play_HighlightsLyricsInTime_TapPausesAndResumes_EndPlaysNextSelectedSong()
         {
-            PlayerHost player = StartWithDownloadedSong();
-            string screen = player.Run("click #ModePlay", "wait 3");
-            Assert.Contains("== screen Karaoke ==", screen);
-            Assert.Contains("一 1 闪", screen);                     // lyrics with their notes
-            Assert.Equal(0, CountHighlighted());
+            PlayerHost p = Game.StartWithDownloadedSong();
+            p.Run("click #ToDownloadedSongs", "wait 0.5", "click #UsageHelpDlg", "click #DownloadedSongsToDownload", "wait 1.5", "click rowid=1002");
+            Until(p, s => s.Contains("== screen DownloadedSongs") && s.Contains("rowid=1002"), 8);
+            p.Run("back", "wait 0.5");                                  // both songs selected, Two Tigers (1002) current
 
+            string screen = Open(p, "#ModePlay", "Karaoke");
+            Assert.Contains("1 两 2 只", screen);                       // lyrics with their notes
             List<AudioClipKey> keys;
             using (SongDatabase db = new SongDatabase())
-                keys = AudioClipKey.FromSections(db.SongSectionGetByKaraokeId(SongId));
+                keys = AudioClipKey.FromSections(db.SongSectionGetByKaraokeId(1002));
 
-            player.Run("click #UsageHelpDlg", "wait 2.5");
+            p.Wait(2.5);
             float t1 = SystemManager.MusicInstance.GetAudioTime();
             int h1 = CountHighlighted();
-            player.Wait(2);
+            p.Wait(2);
             float t2 = SystemManager.MusicInstance.GetAudioTime();
             int h2 = CountHighlighted();
-
-            Assert.True(t2 - t1 > 1.5f && t2 - t1 < 2.6f, "audio time " + t1 + " then " + t2 + ", highlighted " + h1 + " then " + h2);   // the song's time follows the clock
+            Assert.True(t2 - t1 > 1.5f && t2 - t1 < 2.6f, "audio time " + t1 + " then " + t2);      // the song's time follows the clock
             Assert.True(h2 > h1 && h1 > 0, "highlighted words " + h1 + " then " + h2);
-            Assert.InRange(h1, keys.FindAll(k => k.StartTime <= t1).Count - 2, keys.FindAll(k => k.StartTime <= t1).Count + 1);
-            Assert.InRange(h2, keys.FindAll(k => k.StartTime <= t2).Count - 2, keys.FindAll(k => k.StartTime <= t2).Count + 1);
+            Assert.InRange(h1, keys.Count(k => k.StartTime <= t1) - 2, keys.Count(k => k.StartTime <= t1) + 1);   // the words sung by then
+            Assert.InRange(h2, keys.Count(k => k.StartTime <= t2) - 2, keys.Count(k => k.StartTime <= t2) + 1);
 
-            // a tap on the lyrics pauses the music, the next one goes on
-            player.Run("click #KOLyricsLayer1", "wait 0.3");
+            // a tap on the lyrics pauses the music, the highlight and the time stay; the next tap goes on
+            Assert.Contains(V("PressLyricsToContinue"), p.Run("click #KOLyricsLayer1", "wait 0.3"));
             Assert.True(SystemManager.MusicInstance.IsMusicPaused);
             float t3 = SystemManager.MusicInstance.GetAudioTime();
-            player.Wait(1);
+            p.Wait(1);
             Assert.Equal(t3, SystemManager.MusicInstance.GetAudioTime(), 3);
             Assert.Equal(h2, CountHighlighted());
-            player.Run("click #KOLyricsLayer1", "wait 1");
+            Assert.DoesNotContain(V("PressLyricsToContinue"), p.Run("click #KOLyricsLayer1", "wait 1"));
             Assert.False(SystemManager.MusicInstance.IsMusicPaused);
             Assert.True(SystemManager.MusicInstance.GetAudioTime() > t3 + 0.5f);
+
+            // the end: the next selected song (1001) loads and plays on the same screen
+            screen = Until(p, s => s.Contains("1 一 1 闪"));
+            Assert.Contains("== screen Karaoke ==", screen);
+            p.Wait(2);
+            Assert.True(SystemManager.MusicInstance.GetAudioTime() > 1f);
+            Assert.True(CountHighlighted() > 0);
         }
 
         [Fact]
-        public void SingInShow_KeepsTheRecordingAsWavAndMp3()
+        public void SingInShow_RecordsTheVoice_MergesAndKeepsItOnTheShowsTab_TapPlaysItBack()
         {
-            PlayerHost player = StartWithDownloadedSong();
-            player.Run("click #ModeSingInShow", "wait 3", "click #UsageHelpDlg", "wait 1");
+            PlayerHost p = Game.StartWithDownloadedSong();
+            Assert.Contains(V("RecordingFlag"), Open(p, "#ModeSingInShow", "Karaoke"));
             Assert.True(SystemManager.MicrophoneInstance.IsRecording);
             float total = SystemManager.MusicInstance.TotalSeconds;
-            Assert.True(total > 3f);
 
-            DateTime end = DateTime.UtcNow.AddSeconds(30);
-            Karaoke kept = null;
-            while (kept == null && DateTime.UtcNow < end)
-            {
-                player.Wait(1);
-                using (SongDatabase db = new SongDatabase())
-                    kept = db.KaraokeGetByKaraokeId(1, false);
-            }
-            Assert.NotNull(kept);
-            Assert.Equal(SongId, kept.KaraokeID);
+            string screen = Until(p, s => s.Contains("== screen Progress"));
+            Assert.Contains(V("MergingNow"), screen);
+            Root(p);
             Assert.False(SystemManager.MicrophoneInstance.IsRecording);
+            Karaoke kept = Assert.Single(Recordings());
+            Assert.Equal(1001, kept.KaraokeID);
+            Assert.Equal((int)KaraokeType.Show, kept.Type);
+            float seconds = CheckFiles(kept);
+            Assert.InRange(seconds, 5f, total + 0.5f);                  // the voice from the music's start to the song's end
 
-            byte[] wav = File.ReadAllBytes(Path.Combine(UnitySystemUtil.LocalFileDir, kept.WavPath));
-            int rate = BitConverter.ToInt32(wav, 24);
-            float seconds = BitConverter.ToInt32(wav, 40) / 2f / rate;
-            Assert.InRange(seconds, 3f, total + 1f);                 // the voice from the music's start to the song's end
-            byte[] mp3 = File.ReadAllBytes(Path.Combine(UnitySystemUtil.LocalFileDir, kept.AudioPath));
-            Assert.Equal(0xFF, mp3[0]);
-            Assert.Equal(0xE0, mp3[1] & 0xE0);
-            Assert.InRange(mp3.Length, (int)(seconds * 16000 / 8 * 0.8), (int)(seconds * 16000 / 8 * 1.3));   // 16 kbps
+            screen = Tab(p, "ButtonShownSongs");
+            Assert.Contains("[click rowid=" + kept.ID + "] Twinkle", screen);
+            Assert.DoesNotContain("rowid=" + kept.ID, p.Run("click #ButtonPractisedSongs", "wait 0.3"));
+            p.Run("click #ButtonShownSongs", "wait 0.3");
+            Open(p, "rowid=" + kept.ID, "Karaoke");                     // plays the recording back with the lyrics
+            p.Wait(1);
+            Assert.Equal(seconds, SystemManager.MusicInstance.TotalSeconds, 2);
+            Assert.True(SystemManager.MusicInstance.GetAudioTime() > 0.5f);
+            Assert.False(SystemManager.MicrophoneInstance.IsRecording);
+            Root(p);                                                    // its end returns to the root
+            Open(p, "#ModePlay", "Karaoke");                            // Play from the root: the song again, not the recording
+            Assert.Equal(total, SystemManager.MusicInstance.TotalSeconds, 2);
+        }
+
+        [Fact]
+        public void SingInTap_TapsPlayTheTilesWhileRecording_MergesAndKeepsItOnThePractisedTab()
+        {
+            PlayerHost p = Game.StartWithDownloadedSong();
+            Open(p, "#ModeSingInTap", "Piano");
+            string screen = TapTiles(p, 13);
+            Assert.Equal(12, SystemManager.MusicInstance.CurClipIndex);  // each tap played its part of the song
+            Assert.Contains("== screen Progress", screen);              // the last tile ends the game: merge progress
+            Assert.Contains(V("MergingNow"), screen);
+            Root(p);
+            Karaoke kept = Assert.Single(Recordings());
+            Assert.Equal((int)KaraokeType.Practise, kept.Type);
+            Assert.InRange(CheckFiles(kept), 4f, 8f);                   // from the start tile to the last one
+
+            screen = Tab(p, "ButtonPractisedSongs");
+            Assert.Contains("[click rowid=" + kept.ID + "] Twinkle", screen);
+            Assert.DoesNotContain("rowid=" + kept.ID, p.Run("click #ButtonShownSongs", "wait 0.3"));
+        }
+
+        [Fact]
+        public void Recording_KeptUnderTheModeThatRecorded_NothingKeptWithoutOne()
+        {
+            PlayerHost p = Game.StartWithDownloadedSong();
+            // quitting SingInShow while it records keeps what was sung, as a show
+            Open(p, "#ModeSingInShow", "Karaoke");
+            p.Wait(1.5);
+            Assert.Contains("#AlertDlgButton1", p.Run("back", "wait 0.2"));
+            p.Run("click #AlertDlgButton1");
+            Root(p);
+            Assert.Equal(new[] { (int)KaraokeType.Show }, Recordings().Select(k => k.Type).ToArray());
+
+            // quitting SingInTap before the start tile records nothing and keeps nothing (no alert either)
+            Open(p, "#ModeSingInTap", "Piano");
+            p.Run("back", "wait 0.2", "click #AlertDlgButton1", "wait 1");
+            Assert.DoesNotContain("AlertDlg", Root(p));
+            Assert.Single(Recordings());
+
+            // quitting SingInTap after a few taps keeps a practice, though a show was recorded before
+            Open(p, "#ModeSingInTap", "Piano");
+            TapTiles(p, 3);
+            Assert.True(SystemManager.MicrophoneInstance.IsRecording);
+            p.Run("wait 0.5", "back", "wait 0.2", "click #AlertDlgButton1");
+            Root(p);
+            Assert.Equal(new[] { (int)KaraokeType.Show, (int)KaraokeType.Practise }, Recordings().Select(k => k.Type).ToArray());
         }
     }
 }

@@ -114,6 +114,7 @@ namespace MelbeRel.Tests
             string chinese = player.Run("click #ToGameReport", "wait 0.3");
             Assert.DoesNotContain(gamesPlayed, chinese);
             Assert.Contains(UI.Variables["GamePlayedTimes"], chinese);
+            Assert.Contains("[click #GameReportReturnToParent] " + UI.Variables["Back"], chinese);   // the view's fixed &Back; label follows too
 
             player = StartInSettings(data);
             Assert.Equal("cn", UI.Language);

@@ -467,7 +467,6 @@ public class ScreenPiano : ScreenBaseSong
         {
             if (EnterPlayCommand == ScreenCommand.StartPianoSingInTap)
             {
-                ToolbarRoot.Instance.MainActivityLogic.SaveKaraokeToDB(KaraokeType.tape, curSong, gameReport.TimeUsed);
             }
 
             dataBundle.ResultInt = clickKeyCount + pressKeyCount;
