@@ -385,7 +385,10 @@ public class PlayerHost{
 			if(IsShown(c) && IsImageMark(c)){
 				sb.Append(" (div.").Append(c.className).Append(')');
 			}else if(IsShown(c)){
+				bool sung=c.className=="ui-lyrics-word-on"; // the lyric word being sung (ScreenKaraoke), in brackets
+				sb.Append(sung ? " [" : "");
 				FlatText(c,sb);
+				sb.Append(sung ? "]" : "");
 			}
 		}
 	}

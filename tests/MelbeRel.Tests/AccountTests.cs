@@ -15,28 +15,14 @@ using PowerUI;
 using UnityEngine;
 using Xunit;
 
+using static MelbeRel.Tests.Game;
+
 namespace MelbeRel.Tests
 {
     public class AccountTests
     {
-        static string V(string key) { return UI.Variables[key]; }
         static string Required(string field) { return string.Format(V("FieldRequiredTemplate"), V(field)); }
         static string NewName() { return "ac" + Guid.NewGuid().ToString("N").Substring(0, 8); }
-
-        static PlayerHost StartAtRoot(string data = null)
-        {
-            PlayerHost p = Game.Start(data);
-            if (p.Screen().Contains("#AlertDlgButton0")) p.Run("click #AlertDlgButton0", "wait 0.2");
-            return p;
-        }
-
-        /// <summary>Runs frames until the screen passes the check (at most 10 s); returns it.</summary>
-        static string Until(PlayerHost p, Func<string, bool> ok)
-        {
-            string s = p.Screen();
-            for (int i = 0; i < 100 && !ok(s); i++) { p.Wait(0.1); s = p.Screen(); }
-            return s;
-        }
 
         static string Dialog(PlayerHost p) { return Until(p, s => s.Contains("== dialog AlertDlg ==")); }
         static string OnScreen(PlayerHost p, string id) { return Until(p, s => s.Contains("== screen " + id + " ==")); }
@@ -111,14 +97,6 @@ namespace MelbeRel.Tests
             lock (Game.Server.Store.Gate) return find(Game.Server.Store);
         }
 
-        static string Printed(Action run)
-        {
-            TextWriter old = Console.Out;
-            StringWriter w = new StringWriter();
-            Console.SetOut(w);
-            try { run(); } finally { Console.SetOut(old); }
-            return w.ToString();
-        }
 
         [Fact]
         public void Logon_GuestReachesLogon_ServerKeepsTheUserAcrossARestart()

@@ -90,6 +90,34 @@ namespace MelbeRel.Tests
             return Path.Combine(root, Guid.NewGuid().ToString("N"));
         }
 
+        public static string V(string key) { return PowerUI.UI.Variables[key]; }
+
+        /// <summary>A new start with the daily bonus alert closed.</summary>
+        public static PlayerHost StartAtRoot(string dataDir = null)
+        {
+            PlayerHost p = Start(dataDir);
+            if (p.Screen().Contains("#AlertDlgButton0")) p.Run("click #AlertDlgButton0", "wait 0.2");
+            return p;
+        }
+
+        /// <summary>Runs frames until the screen passes the check (at most `seconds`); returns it.</summary>
+        public static string Until(PlayerHost p, Func<string, bool> ok, double seconds = 15)
+        {
+            string s = p.Screen();
+            for (int i = 0; i < seconds * 10 && !ok(s); i++) { p.Wait(0.1); s = p.Screen(); }
+            return s;
+        }
+
+        /// <summary>What the run prints to the console (e.g. the stand-ins' OpenURL and share lines).</summary>
+        public static string Printed(Action run)
+        {
+            TextWriter old = Console.Out;
+            StringWriter w = new StringWriter();
+            Console.SetOut(w);
+            try { run(); } finally { Console.SetOut(old); }
+            return w.ToString();
+        }
+
         /// <summary>Runs a list of Player lines and returns the last screen.</summary>
         public static string Run(this PlayerHost player, params string[] lines)
         {

@@ -13,20 +13,13 @@ using Melberel.Mobile.Util;
 using PowerUI;
 using Xunit;
 
+using static MelbeRel.Tests.Game;
+
 namespace MelbeRel.Tests
 {
     [Collection("EngineHost")]
     public class KaraokeJobTests
     {
-        static string V(string key) { return UI.Variables[key]; }
-
-        static string Until(PlayerHost p, Func<string, bool> ok, double seconds = 15)
-        {
-            string s = p.Screen();
-            for (int i = 0; i < seconds * 10 && !ok(s); i++) { p.Wait(0.1); s = p.Screen(); }
-            return s;
-        }
-
         /// <summary>A tap (e.g. root → a mode): waits for its screen with the help dialog, closes the help.</summary>
         static string Open(PlayerHost p, string sel, string page)
         {

@@ -7,6 +7,8 @@ using MelbeRel.Mobile.Model;
 using PowerUI;
 using Xunit;
 
+using static MelbeRel.Tests.Game;
+
 namespace MelbeRel.Tests
 {
     [Collection("EngineHost")]
@@ -14,17 +16,8 @@ namespace MelbeRel.Tests
     {
         const int LastRow = 13;        // song 1001 has 14 notes: rows 1..13 after the start row
 
-        static string V(string key) { return UI.Variables[key]; }
-
         /// <summary>The tile to tap in row n with the default fingering 1234 (Classical, Arcade).</summary>
         static string Tile(int n) { return "#row" + n + "_" + ((n - 1) % 4 + 1); }
-
-        static string Until(PlayerHost p, Func<string, bool> ok, double seconds = 8)
-        {
-            string s = p.Screen();
-            for (int i = 0; i < seconds * 10 && !ok(s); i++) { p.Wait(0.1); s = p.Screen(); }
-            return s;
-        }
 
         /// <summary>Root → a mode: waits for the piano with its help dialog, closes the help.</summary>
         static string Open(PlayerHost p, string mode)

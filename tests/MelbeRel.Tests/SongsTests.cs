@@ -8,29 +8,13 @@ using MelbeRel.Mobile.Model;
 using PowerUI;
 using Xunit;
 
+using static MelbeRel.Tests.Game;
+
 namespace MelbeRel.Tests
 {
     [Collection("EngineHost")]
     public class SongsTests
     {
-        static string V(string key) { return UI.Variables[key]; }
-
-        /// <summary>A start with the daily bonus alert closed.</summary>
-        static PlayerHost Start(string data)
-        {
-            PlayerHost p = Game.Start(data);
-            if (p.Screen().Contains("#AlertDlgButton0")) p.Run("click #AlertDlgButton0", "wait 0.2");
-            return p;
-        }
-
-        /// <summary>Runs frames until the screen passes the check (at most 6 s); returns it.</summary>
-        static string Until(PlayerHost p, Func<string, bool> ok)
-        {
-            string s = p.Screen();
-            for (int i = 0; i < 60 && !ok(s); i++) { p.Wait(0.1); s = p.Screen(); }
-            return s;
-        }
-
         /// <summary>Root → downloaded songs → download more: the server's first page.</summary>
         static string ToServerSongs(PlayerHost p)
         {
@@ -61,7 +45,7 @@ namespace MelbeRel.Tests
         [Fact]
         public void ServerSongs_ListIsPagedOnScrollAndNarrowedBySearch()
         {
-            PlayerHost p = Start(Game.NewDataDir());
+            PlayerHost p = StartAtRoot(Game.NewDataDir());
             string s = ToServerSongs(p);
             Assert.Contains("== screen ServerSongs ==", s);
             Assert.Contains(string.Format(V("ServerSongs"), 6), s);
@@ -81,7 +65,7 @@ namespace MelbeRel.Tests
         [Fact]
         public void ServerSongs_PagingStopsAtTheEndAndSearchMatchesSingersAndClears()
         {
-            PlayerHost p = Start(Game.NewDataDir());
+            PlayerHost p = StartAtRoot(Game.NewDataDir());
             ToServerSongs(p);
             string s = p.Run("click #SSPullUpToRefresh", "wait 0.1", "click #SSPullUpToRefresh", "wait 0.1", "click #SSPullUpToRefresh", "wait 0.1");
             Assert.Equal(6, s.Split('\n').Count(l => l.Contains("[click rowid=")));
@@ -107,7 +91,7 @@ namespace MelbeRel.Tests
         public void DownloadSong_ShowsProgressThenTheSongIsDownloadedAndSelectedAcrossStarts()
         {
             string data = Game.NewDataDir();
-            PlayerHost p = Start(data);
+            PlayerHost p = StartAtRoot(data);
             ToServerSongs(p);
             p.Command("click rowid=1002");
             string s = p.Screen();
@@ -119,7 +103,7 @@ namespace MelbeRel.Tests
             Assert.Contains(string.Format(V("DownloadedSongs"), 1), s);
             Assert.Contains(Tick, Row(s, 1002));
 
-            p = Start(data);
+            p = StartAtRoot(data);
             s = p.Run("click #ToDownloadedSongs", "wait 0.3", "click #UsageHelpDlg");
             Assert.Contains(Tick, Row(s, 1002));
             Assert.Equal(1002, StaticConfig.CurKaraokeID);
@@ -140,7 +124,7 @@ namespace MelbeRel.Tests
             UniWebViewPlugin.SetWeixinInstalledForTest(false);
             try
             {
-                PlayerHost p = Start(Game.NewDataDir());
+                PlayerHost p = StartAtRoot(Game.NewDataDir());
                 string s = ToServerSongs(p);
                 Assert.Contains("[click #ServerSongsNotFound] " + V("NotFound"), s);
 
@@ -173,7 +157,7 @@ namespace MelbeRel.Tests
         public void Purchase_StoreAnswersUnpaidSoFailureIsShownAndUserStaysUnpaid()
         {
             string data = Game.NewDataDir();
-            PlayerHost p = Start(data);
+            PlayerHost p = StartAtRoot(data);
             string s = ToServerSongs(p);
             Assert.Contains("[click #ServerSongsNotFound] " + V("WholeSong"), s);
 
@@ -187,7 +171,7 @@ namespace MelbeRel.Tests
             Assert.Contains("== screen ServerSongs ==", s);
             Assert.False(StaticConfig.IsPaidUser);
 
-            s = ToServerSongs(Start(data));
+            s = ToServerSongs(StartAtRoot(data));
             Assert.Contains("[click #ServerSongsNotFound] " + V("WholeSong"), s);
             Assert.False(StaticConfig.IsPaidUser);
         }
@@ -196,7 +180,7 @@ namespace MelbeRel.Tests
         public void DownloadedSongs_TapTicksAndUnticksKeptAcrossStarts_LongPressDeletes()
         {
             string data = Game.NewDataDir();
-            PlayerHost p = Start(data);
+            PlayerHost p = StartAtRoot(data);
             string s = Download(p, 1001, 1002);
             Assert.Contains(Tick, Row(s, 1001));
             Assert.Contains(Tick, Row(s, 1002));
@@ -204,7 +188,7 @@ namespace MelbeRel.Tests
             s = p.Run("click rowid=1002", "wait 0.1");
             Assert.DoesNotContain(Tick, Row(s, 1002));
 
-            p = Start(data);
+            p = StartAtRoot(data);
             s = p.Run("click #ToDownloadedSongs", "wait 0.3", "click #UsageHelpDlg");
             Assert.Contains(Tick, Row(s, 1001));
             Assert.DoesNotContain(Tick, Row(s, 1002));
@@ -219,7 +203,7 @@ namespace MelbeRel.Tests
             s = p.Run("hold rowid=1002 1.5", "wait 0.1", "click #AlertDlgButton0", "wait 0.2");
             Assert.DoesNotContain("rowid=1002", s);
 
-            s = Start(data).Run("click #ToDownloadedSongs", "wait 0.3", "click #UsageHelpDlg");
+            s = StartAtRoot(data).Run("click #ToDownloadedSongs", "wait 0.3", "click #UsageHelpDlg");
             Assert.Contains("rowid=1001", s);
             Assert.DoesNotContain("rowid=1002", s);
             using (SongDatabase db = new SongDatabase())
@@ -232,14 +216,14 @@ namespace MelbeRel.Tests
         public void SelectedSongRule_OneStaysSelected_DeletingTheSelectedSelectsAnother()
         {
             string data = Game.NewDataDir();
-            PlayerHost p = Start(data);
+            PlayerHost p = StartAtRoot(data);
             Download(p, 1001, 1002);
             string s = p.Run("click rowid=1002", "wait 0.1", "click rowid=1001", "wait 0.1");
             Assert.Contains(Tick, Row(s, 1001));
             Assert.DoesNotContain(Tick, Row(s, 1002));
 
             p.Run("hold rowid=1001 1.5", "wait 0.1", "click #AlertDlgButton0", "wait 0.2");
-            p = Start(data);
+            p = StartAtRoot(data);
             s = p.Run("click #ToDownloadedSongs", "wait 0.3", "click #UsageHelpDlg");
             Assert.DoesNotContain("rowid=1001", s);
             Assert.Contains(Tick, Row(s, 1002));
@@ -250,7 +234,7 @@ namespace MelbeRel.Tests
         [Fact]
         public void FullNotes_FreeSongOpensItsNotePage_OtherSongGoesToPurchase()
         {
-            PlayerHost p = Start(Game.NewDataDir());
+            PlayerHost p = StartAtRoot(Game.NewDataDir());
             Download(p, 1001, 1003);
             string s = p.Run("back", "wait 0.3", "click #ToFullNotes", "wait 0.3");
             Assert.Contains(V("SelectSongToPlay"), s);
@@ -264,7 +248,7 @@ namespace MelbeRel.Tests
         [Fact]
         public void FreePaidGate_PaidSongOpensOnceTheStoreAnswersPaid()
         {
-            PlayerHost p = Start(Game.NewDataDir());
+            PlayerHost p = StartAtRoot(Game.NewDataDir());
             Download(p, 1003);
             p.Run("back", "wait 0.3", "click #ToFullNotes", "wait 0.3");
             string printed = Printed(() => p.Run("click rowid=1003", "wait 0.3"));
@@ -285,13 +269,5 @@ namespace MelbeRel.Tests
             }
         }
 
-        static string Printed(Action run)
-        {
-            TextWriter old = Console.Out;
-            StringWriter w = new StringWriter();
-            Console.SetOut(w);
-            try { run(); } finally { Console.SetOut(old); }
-            return w.ToString();
-        }
     }
 }
