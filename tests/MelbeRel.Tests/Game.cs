@@ -100,6 +100,37 @@ namespace MelbeRel.Tests
             return p;
         }
 
+        /// <summary>Root → a mode → its song list, titled "Select a song to play" → taps the song's row; returns the list.</summary>
+        public static string PickSong(PlayerHost p, string mode, string row = "rowid=1001")
+        {
+            p.Command("click #" + mode);
+            string list = Until(p, s => s.Contains("== screen DownloadedSongs") && s.Contains(row), 3);
+            Assert.Contains(V("SelectSongToPlay"), list);
+            p.Command("click " + row);
+            return list;
+        }
+
+        /// <summary>Root → a mode → a song in its list: waits for the song's screen with the help dialog, closes the help.</summary>
+        public static string Open(PlayerHost p, string mode, string page = "Piano", string row = "rowid=1001")
+        {
+            PickSong(p, mode, row);
+            return Opened(p, page);
+        }
+
+        public static string Opened(PlayerHost p, string page)
+        {
+            Assert.Contains("#UsageHelpDlg", Until(p, s => s.Contains("== screen " + page + " ==") && s.Contains("#UsageHelpDlg")));
+            return p.Run("click #UsageHelpDlg", "wait 0.2");
+        }
+
+        /// <summary>A game ended or quit: back from its song list to the root menu; returns the root's screen.</summary>
+        public static string ListToRoot(PlayerHost p)
+        {
+            Assert.Contains("== screen DownloadedSongs", Until(p, s => s.Contains("== screen DownloadedSongs") && !s.Contains("AlertDlg"), 5));
+            p.Command("back");
+            return Until(p, s => s.StartsWith("== screen RootMenu") && !s.Contains("AlertDlg"), 3);
+        }
+
         /// <summary>Runs frames until the screen passes the check (at most `seconds`); returns it.</summary>
         public static string Until(PlayerHost p, Func<string, bool> ok, double seconds = 15)
         {

@@ -1,7 +1,7 @@
 // Issue 6, jobs 17-19 from the Player: Play (lyrics highlighted in time with the music, a tap pauses and resumes,
 // the end plays the next selected song), SingInShow and SingInTap (the voice recorded while the song plays; the end
-// shows the merge progress and keeps a WAV and an MP3 of the microphone's samples as a Karaoke row, listed on the
-// shows / practised tab of "My recordings", where a tap plays it back); then the rules the recordings rest on.
+// shows the merge progress and keeps a WAV and an MP3 of the microphone's samples as a Karaoke row; a show is listed
+// on the Shows tab of Play's song list, where a tap plays it back); then the rules the recordings rest on.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,14 +20,6 @@ namespace MelbeRel.Tests
     [Collection("EngineHost")]
     public class KaraokeJobTests
     {
-        /// <summary>A tap (e.g. root → a mode): waits for its screen with the help dialog, closes the help.</summary>
-        static string Open(PlayerHost p, string sel, string page)
-        {
-            p.Command("click " + sel);
-            Assert.Contains("#UsageHelpDlg", Until(p, s => s.Contains("== screen " + page + " ==") && s.Contains("#UsageHelpDlg"), 5));
-            return p.Run("click #UsageHelpDlg", "wait 0.2");
-        }
-
         static string Root(PlayerHost p) { return Until(p, s => s.StartsWith("== screen RootMenu") && !s.Contains("AlertDlg")); }
 
         static int CountHighlighted()
@@ -65,11 +57,11 @@ namespace MelbeRel.Tests
             return seconds;
         }
 
-        /// <summary>Root → My recordings → a tab: the screen listing the recordings of that tab.</summary>
-        static string Tab(PlayerHost p, string button)
+        /// <summary>Root → Play → its song list's Shows tab: the screen listing the shows.</summary>
+        static string Shows(PlayerHost p)
         {
-            p.Run("click #ToMyRecordings", "wait 0.5");
-            return p.Run("click #" + button, "wait 0.3");
+            p.Run("click #ModePlay", "wait 0.5");
+            return p.Run("click #ButtonShownSongs", "wait 0.3");
         }
 
         /// <summary>Taps 1..last tiles of song 1001 (default fingering 1234) after the start tile.</summary>
@@ -88,9 +80,12 @@ namespace MelbeRel.Tests
             PlayerHost p = Game.StartWithDownloadedSong();
             p.Run("click #ToDownloadedSongs", "wait 0.5", "click #UsageHelpDlg", "click #DownloadedSongsToDownload", "wait 1.5", "click rowid=1002");
             Until(p, s => s.Contains("== screen DownloadedSongs") && s.Contains("rowid=1002"), 8);
-            p.Run("back", "wait 0.5");                                  // both songs selected, Two Tigers (1002) current
+            p.Run("back", "wait 0.5");                                  // both songs selected
 
-            string screen = Open(p, "#ModePlay", "Karaoke");
+            string screen = PickSong(p, "ModePlay", "rowid=1002");      // the list: both songs, its Songs and Shows tabs
+            Assert.Contains("rowid=1001", screen);
+            Assert.Contains("#ButtonShownSongs", screen);
+            screen = Opened(p, "Karaoke");                              // the second song, Two Tigers
             Assert.Contains("1 两 2 只", screen);                       // lyrics with their notes
             List<AudioClipKey> keys;
             using (SongDatabase db = new SongDatabase())
@@ -130,7 +125,7 @@ namespace MelbeRel.Tests
         public void SingInShow_RecordsTheVoice_MergesAndKeepsItOnTheShowsTab_TapPlaysItBack()
         {
             PlayerHost p = Game.StartWithDownloadedSong();
-            Assert.Contains(V("RecordingFlag"), Open(p, "#ModeSingInShow", "Karaoke"));
+            Assert.Contains(V("RecordingFlag"), Open(p, "ModeSingInShow", "Karaoke"));
             Assert.True(SystemManager.MicrophoneInstance.IsRecording);
             float total = SystemManager.MusicInstance.TotalSeconds;
 
@@ -144,25 +139,26 @@ namespace MelbeRel.Tests
             float seconds = CheckFiles(kept);
             Assert.InRange(seconds, 5f, total + 0.5f);                  // the voice from the music's start to the song's end
 
-            screen = Tab(p, "ButtonShownSongs");
+            screen = Shows(p);
             Assert.Contains("[click rowid=" + kept.ID + "] Twinkle", screen);
-            Assert.DoesNotContain("rowid=" + kept.ID, p.Run("click #ButtonPractisedSongs", "wait 0.3"));
-            p.Run("click #ButtonShownSongs", "wait 0.3");
-            Open(p, "rowid=" + kept.ID, "Karaoke");                     // plays the recording back with the lyrics
+            p.Command("click rowid=" + kept.ID);
+            Opened(p, "Karaoke");                                       // plays the recording back with the lyrics
             p.Wait(1);
             Assert.Equal(seconds, SystemManager.MusicInstance.TotalSeconds, 2);
             Assert.True(SystemManager.MusicInstance.GetAudioTime() > 0.5f);
             Assert.False(SystemManager.MicrophoneInstance.IsRecording);
-            Root(p);                                                    // its end returns to the root
-            Open(p, "#ModePlay", "Karaoke");                            // Play from the root: the song again, not the recording
+            Until(p, s => s.Contains("== screen DownloadedSongs"));    // its end returns to the list
+            ListToRoot(p);
+            Open(p, "ModePlay", "Karaoke");                             // Play from the root: the song again, not the recording
             Assert.Equal(total, SystemManager.MusicInstance.TotalSeconds, 2);
         }
 
         [Fact]
-        public void SingInTap_TapsPlayTheTilesWhileRecording_MergesAndKeepsItOnThePractisedTab()
+        public void SingInTap_TapsPlayTheTilesWhileRecording_MergesAndKeepsItAsAPractice()
         {
             PlayerHost p = Game.StartWithDownloadedSong();
-            Open(p, "#ModeSingInTap", "Piano");
+            Assert.DoesNotContain("#ButtonShownSongs", PickSong(p, "ModeSingInTap"));   // the list without tabs
+            Opened(p, "Piano");
             string screen = TapTiles(p, 13);
             Assert.Equal(12, SystemManager.MusicInstance.CurClipIndex);  // each tap played its part of the song
             Assert.Contains("== screen Progress", screen);              // the last tile ends the game: merge progress
@@ -172,9 +168,7 @@ namespace MelbeRel.Tests
             Assert.Equal((int)KaraokeType.Practise, kept.Type);
             Assert.InRange(CheckFiles(kept), 4f, 8f);                   // from the start tile to the last one
 
-            screen = Tab(p, "ButtonPractisedSongs");
-            Assert.Contains("[click rowid=" + kept.ID + "] Twinkle", screen);
-            Assert.DoesNotContain("rowid=" + kept.ID, p.Run("click #ButtonShownSongs", "wait 0.3"));
+            Assert.DoesNotContain("rowid=" + kept.ID, Shows(p));     // not a show (the first commit hides the Practised tab)
         }
 
         [Fact]
@@ -182,7 +176,7 @@ namespace MelbeRel.Tests
         {
             PlayerHost p = Game.StartWithDownloadedSong();
             // quitting SingInShow while it records keeps what was sung, as a show
-            Open(p, "#ModeSingInShow", "Karaoke");
+            Open(p, "ModeSingInShow", "Karaoke");
             p.Wait(1.5);
             Assert.Contains("#AlertDlgButton1", p.Run("back", "wait 0.2"));
             p.Run("click #AlertDlgButton1");
@@ -190,13 +184,13 @@ namespace MelbeRel.Tests
             Assert.Equal(new[] { (int)KaraokeType.Show }, Recordings().Select(k => k.Type).ToArray());
 
             // quitting SingInTap before the start tile records nothing and keeps nothing (no alert either)
-            Open(p, "#ModeSingInTap", "Piano");
+            Open(p, "ModeSingInTap", "Piano");
             p.Run("back", "wait 0.2", "click #AlertDlgButton1", "wait 1");
-            Assert.DoesNotContain("AlertDlg", Root(p));
+            Assert.DoesNotContain("AlertDlg", ListToRoot(p));
             Assert.Single(Recordings());
 
             // quitting SingInTap after a few taps keeps a practice, though a show was recorded before
-            Open(p, "#ModeSingInTap", "Piano");
+            Open(p, "ModeSingInTap", "Piano");
             TapTiles(p, 3);
             Assert.True(SystemManager.MicrophoneInstance.IsRecording);
             p.Run("wait 0.5", "back", "wait 0.2", "click #AlertDlgButton1");

@@ -19,14 +19,6 @@ namespace MelbeRel.Tests
         /// <summary>The tile to tap in row n with the default fingering 1234 (Classical, Arcade).</summary>
         static string Tile(int n) { return "#row" + n + "_" + ((n - 1) % 4 + 1); }
 
-        /// <summary>Root → a mode: waits for the piano with its help dialog, closes the help.</summary>
-        static string Open(PlayerHost p, string mode)
-        {
-            p.Command("click #" + mode);
-            Assert.Contains("== screen Piano ==", Until(p, s => s.Contains("== screen Piano ==") && s.Contains("#UsageHelpDlg")));
-            return p.Run("click #UsageHelpDlg", "wait 0.1");
-        }
-
         static int Top(string id)
         {
             Element e = UI.document.getElementById(id);
@@ -66,12 +58,12 @@ namespace MelbeRel.Tests
             return int.Parse(Regex.Match(screen, Regex.Escape(V("Score")).Replace(@"\{0}", @"(-?\d+)")).Groups[1].Value);
         }
 
-        /// <summary>From the finished game's report: back, no share, to the root.</summary>
+        /// <summary>From the finished game's report: back, no share, to the song list, then back to the root.</summary>
         static string ReportToRoot(PlayerHost p)
         {
             string s = p.Run("click #GameReportL2ReturnToParent", "wait 0.3");
             if (s.Contains("#AlertDlgButton2")) p.Command("click #AlertDlgButton2");
-            return Until(p, x => x.Contains("== screen RootMenu") && !x.Contains("AlertDlg"), 3);
+            return ListToRoot(p);
         }
 
         [Fact]
@@ -138,7 +130,7 @@ namespace MelbeRel.Tests
             s = p.Run("click #row3_1", "wait 0.2", "click #GameFailedContinue", "wait 0.1");
             Assert.Contains(string.Format(V("NotEnoughNotesToRevive"), 300), s);
             s = p.Run("click #AlertDlgButton0", "wait 0.1");
-            s = Until(p, x => x.Contains("== screen RootMenu"), 3);
+            s = ListToRoot(p);
             Assert.Equal(3, StaticConfig.TotalSavedPiaoKeys);                                       // start + 2 right taps
             Assert.True(Shows(Until(p, x => Shows(x, 3), 2), 3));
         }
@@ -222,8 +214,9 @@ namespace MelbeRel.Tests
             Assert.Contains(V("ConfirmToQuit"), s);
             s = p.Run("click #AlertDlgButton0", "wait 0.1", "click #row2_2", "wait 0.3");          // cancel: plays on
             Assert.Contains("#row5_", s);
-            p.Run("back", "wait 0.1", "click #AlertDlgButton1");                                   // ensure
-            Assert.True(Shows(Until(p, x => x.Contains("== screen RootMenu") && Shows(x, 303), 3), 303));
+            p.Run("back", "wait 0.1", "click #AlertDlgButton1");                                   // ensure: the list, then the root
+            ListToRoot(p);
+            Assert.True(Shows(Until(p, x => Shows(x, 303), 3), 303));
 
             Open(p, "ModeArchadePlus");
             p.Wait(0.6);
@@ -232,7 +225,7 @@ namespace MelbeRel.Tests
             s = p.Run("click #" + top.id, "wait 0.1");
             Assert.Contains(V("ConfirmToQuit"), s);
             s = p.Run("click #AlertDlgButton1", "wait 0.3");
-            Assert.Contains("== screen RootMenu", Until(p, x => x.Contains("== screen RootMenu"), 3));
+            Assert.Contains("== screen RootMenu", ListToRoot(p));
         }
 
         static Element TopRowTile()
@@ -251,10 +244,10 @@ namespace MelbeRel.Tests
             // game 1: start, one right tap, a wrong tap, finish; game 2: start, a wrong tap, finish
             Open(p, "ModeClassical");
             p.Run("click key=start", "wait 0.2", "click #row1_1", "wait 0.2", "click #row2_3", "wait 0.1", "click #GameFailedFinish");
-            Until(p, x => x.Contains("== screen RootMenu"), 3);
+            ListToRoot(p);
             Open(p, "ModeClassical");
             p.Run("click key=start", "wait 0.2", "click #row1_2", "wait 0.1", "click #GameFailedFinish");
-            Until(p, x => x.Contains("== screen RootMenu"), 3);
+            ListToRoot(p);
 
             string s = p.Run("click #ToSettings", "wait 0.3", "click #ToGameReport", "wait 0.3");
             string[] types = ScreenGameReport.GetReportsTypes();

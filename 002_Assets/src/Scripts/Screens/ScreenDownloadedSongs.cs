@@ -173,6 +173,8 @@ public class ScreenDownloadedSongs : ScreenDataList
 
 
         base.OnStartScreen(bundle);
+
+        this.elemButtonPractisedSongs.style.display = "none";
     }
 
     public override void SetEventHandlers()

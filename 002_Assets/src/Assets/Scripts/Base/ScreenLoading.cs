@@ -6,11 +6,12 @@ using Melberel.Mobile.Util;
 
 /// <summary>
 /// Loading screen between a menu and a song screen.
-/// A play mode (or StartLoading with the mode in CommandInt) loads StaticConfig.CurKaraokeID through the song
-/// screen's LoadCurrentSongData, shows the progress, then opens the song screen with the mode (ScreenPiano for
-/// Classical, Arcade, ArcadePlus and SingInTap; ScreenKaraoke for Play and SingInShow), or, when it was opened
-/// by that song screen, returns StartLoading to it. A list command (StartDownloadedSongs, StartFullNotes,
-/// StartUploadProgress) goes on to DownloadedSongs, whose result it passes back to the screen it came from.
+/// A play mode from the root, like a list command (StartDownloadedSongs, StartFullNotes, StartUploadProgress), goes on
+/// to DownloadedSongs with that command; the list returns to the root itself. StartLoading with the mode in CommandInt
+/// (a song tapped in that list, or the next song) loads StaticConfig.CurKaraokeID through the song screen's
+/// LoadCurrentSongData, shows the progress, then opens the song screen with the mode (ScreenPiano for Classical,
+/// Arcade, ArcadePlus and SingInTap; ScreenKaraoke for Play and SingInShow), or, when it was opened by that song
+/// screen, returns StartLoading to it. The song screen's result goes on to the list, and its notes with the list's to the root.
 /// </summary>
 public class ScreenLoading : ScreenBaseProgress
 {
@@ -23,6 +24,7 @@ public class ScreenLoading : ScreenBaseProgress
     private ScreenCommand playCommand;
     private ScreenPage songPage;
     private bool isListCommand;
+    private ScreenBundle listBundle;
 
     public ScreenLoading(string elementId, ScreenPage parent) : base(elementId, parent)
     {
@@ -48,21 +50,18 @@ public class ScreenLoading : ScreenBaseProgress
         base.OnStartScreen(bundle);
 
         playCommand = bundle.Command == ScreenCommand.StartLoading ? (ScreenCommand)bundle.CommandInt : bundle.Command;
-        if (bundle.Command != ScreenCommand.StartLoading)
-            ScreenDownloadedSongs.LocalKaraokeId = 0;   // a mode from the root plays the selected songs, not a recording
-        isListCommand = playCommand == ScreenCommand.StartDownloadedSongs
-            || playCommand == ScreenCommand.StartFullNotes
-            || playCommand == ScreenCommand.StartUploadProgress;
+        isListCommand = bundle.Command != ScreenCommand.StartLoading;
         SetLoadAudioProgress(0);
 
         if (isListCommand) {
             SetTitle(string.Empty);
             progressDone = true;
-            DoStartScreenCoRoutine(ScreenPage.DownloadedSongs, new ScreenBundle() {
+            listBundle = new ScreenBundle() {
                 Command = playCommand,
                 CommandInt = 0,
                 FromScreen = ScreenPage.Loading
-            }, false);
+            };
+            DoStartScreenCoRoutine(ScreenPage.DownloadedSongs, listBundle, true);
             return;
         }
 
@@ -112,15 +111,8 @@ public class ScreenLoading : ScreenBaseProgress
 
         ScreenBaseSong songScreen = (ScreenBaseSong)ScreenBase.Controls[songPage];
         Song song = null;
-        using (SongDatabase db = new SongDatabase()) {
-            if (StaticConfig.CurKaraokeID > 0)
-                song = db.SongSimpleGetByPrimaryKey(StaticConfig.CurKaraokeID);
-            if (song == null || song.SongId <= 0) {
-                // No current song yet (or it was deleted): take the first song selected for play.
-                songScreen.SetSelectedSongIds(db);
-                song = StaticConfig.CurKaraokeID > 0 ? db.SongSimpleGetByPrimaryKey(StaticConfig.CurKaraokeID) : null;
-            }
-        }
+        using (SongDatabase db = new SongDatabase())
+            song = db.SongSimpleGetByPrimaryKey(StaticConfig.CurKaraokeID);
         if (song == null || song.SongId <= 0) {
             OnLoadFailed(StaticConfig.CurKaraokeID);
             yield break;
@@ -174,7 +166,7 @@ public class ScreenLoading : ScreenBaseProgress
                 Command = playCommand,
                 CommandInt = 0,
                 FromScreen = ScreenPage.Loading
-            }, true);
+            }, false);
         }
     }
 
@@ -183,8 +175,10 @@ public class ScreenLoading : ScreenBaseProgress
         if (isDebugging)
             LogUtil.D(TAG, "OnScreenResult() entered with Command={0}.", bundle == null ? ScreenCommand.Unknown : bundle.Command);
         base.OnScreenResult(bundle);
-        // Back from DownloadedSongs: pass its result on to the screen that opened the list.
-        DoSetScreenResultCoRoutine(bundle ?? dataBundle);
+        // Back from the song screen: on to the list it was tapped in, whose result takes the notes earned to the root.
+        listBundle.ResultInt += bundle.ResultInt;
+        swapSourceScreen = ScreenPage.DownloadedSongs;
+        DoSetScreenResultCoRoutine(bundle);
     }
 
     public override void OnClickReturn(UIEvent uiEvent)
