@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using MelbeRel.Mobile.DB;
 using MelbeRel.Mobile.Enums;
 using MelbeRel.Mobile.Model;
@@ -259,23 +260,40 @@ namespace MelbeRel.Tests
             Assert.Equal(Application.internetReachability, UnitySystemUtil.NetworkType);
         }
 
+        /// <summary>The lines the WeChat SDK stand-in (lib__Internal.so) received since last asked.</summary>
+        [DllImport("__Internal")] static extern IntPtr wechat_sdk_received();
+
         [Fact]
         public void WeChat_ComponentRunsThroughTheSdkStandIn()
         {
             PlayerHost p = Game.Start();
-            WeChat wc = WeChat.Instance;
-            Assert.Equal(V("AppName"), wc.gameObject.name);
-            Assert.True(wc.IsWXAppInstalledAndSupported(true));
-            wc.ShareTextContent("hello", true);
-            wc.ShareImageContent(new Texture2D(2, 2), new Texture2D(4, 3), false);
-            byte[] content = File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "wechat_content.png"));
-            Assert.Equal(4, content[19]);                                           // PNG width
-            wc.ShareNewsContent("t", "d", Environment.GetEnvironmentVariable("MELBEREL_SERVER") + "/Content/thumbnail.png", "http://x/", true);
-            p.Wait(1);
-            byte[] thumb = File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "wechat_thumbnail.png"));
-            Assert.Equal(1, thumb[19]);                                             // the server's 1x1 image, downloaded
-            wc.ShareMusicContent("t", "d", new Texture2D(1, 1), "http://x/", "http://x/a.mp3", false);
-            wc.ShareVideoContent("t", "d", new Texture2D(1, 1), "http://x/", false);
+            RuntimePlatform was = Application.platform;
+            Application.platform = RuntimePlatform.IPhonePlayer;                   // the binding calls the SDK only there
+            try
+            {
+                WeChat wc = WeChat.Instance;
+                Assert.Equal(V("AppName"), wc.gameObject.name);
+                Assert.True(wc.IsWXAppInstalledAndSupported(true));
+                wc.ShareTextContent("hello", true);
+                wc.ShareImageContent(new Texture2D(2, 2), new Texture2D(4, 3), false);
+                byte[] content = File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "wechat_content.png"));
+                Assert.Equal(4, content[19]);                                       // PNG width
+                wc.ShareNewsContent("t", "d", Environment.GetEnvironmentVariable("MELBEREL_SERVER") + "/Content/thumbnail.png", "http://x/", true);
+                p.Wait(1);
+                byte[] thumb = File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "wechat_thumbnail.png"));
+                Assert.Equal(1, thumb[19]);                                         // the server's 1x1 image, downloaded
+                wc.ShareMusicContent("t", "d", new Texture2D(1, 1), "http://x/", "http://x/a.mp3", false);
+                wc.ShareVideoContent("t", "d", new Texture2D(1, 1), "http://x/", false);
+                Assert.Equal(new[] {
+                    "registered app " + WeChat.WeChatAppId + ", listener " + V("AppName"),
+                    "share text to timeline: hello",
+                    "share image to session: wechat_thumbnail.png | wechat_content.png",
+                    "share news to timeline: t | d | wechat_thumbnail.png | http://x/",
+                    "share music to session: t | d | wechat_thumbnail.png | http://x/ | http://x/a.mp3",
+                    "share video to session: t | d | wechat_thumbnail.png | http://x/" },
+                    Marshal.PtrToStringUTF8(wechat_sdk_received()).TrimEnd('\n').Split('\n'));
+            }
+            finally { Application.platform = was; }
         }
 
         // ---- rules ----
