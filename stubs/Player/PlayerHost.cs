@@ -62,10 +62,12 @@ public class PlayerHost{
 					return string.Empty;
 				case "screen":
 					return Screen();
+				case "scroll":
+					return Scroll(rest);
 				case "quit":
 					return string.Empty;
 				default:
-					return "error: unknown command '"+verb+"' (click SEL, hold SEL SECONDS, type SEL TEXT, back, wait SECONDS, screen, quit)\n";
+					return "error: unknown command '"+verb+"' (click SEL, hold SEL SECONDS, type SEL TEXT, back, wait SECONDS, screen, scroll PIXELS, quit)\n";
 			}
 		}catch(Exception e){
 			return "error: "+e.GetType().Name+": "+e.Message+"\n";
@@ -124,6 +126,40 @@ public class PlayerHost{
 		}
 		EngineHost.Frame();
 		return string.Empty;
+	}
+	
+	/// <summary>Moves the active screen's first element whose content is taller than its box (a list) by the pixels
+	/// (negative: back up), no further than its content, as a swipe does; what comes on the screen can be clicked.</summary>
+	private string Scroll(string text){
+		int pixels;
+		if(!int.TryParse(text,NumberStyles.Integer,CultureInfo.InvariantCulture,out pixels)){
+			throw new ArgumentException("usage: scroll PIXELS");
+		}
+		Element list=ScreenBase.Controls!=null && ScreenBase.Controls.ContainsKey(ScreenBase.ActiveScreen) ? Scrollable(ScreenBase.ActiveScreenInstance.HtmlElement) : null;
+		if(list==null){
+			throw new ArgumentException("nothing to scroll on the screen");
+		}
+		ComputedStyle cs=list.Style.Computed;
+		list.scrollTop=Math.Max(0,Math.Min(cs.ContentHeight-cs.InnerHeight,list.scrollTop+pixels));
+		list.RequireLayout();
+		EngineHost.Frame();
+		return string.Empty;
+	}
+	
+	private static Element Scrollable(Element e){
+		if(!IsShown(e)){
+			return null;
+		}
+		if(e.Style.Computed.ContentHeight>e.Style.Computed.InnerHeight){
+			return e;
+		}
+		foreach(Element c in e.childNodes){
+			Element found=Scrollable(c);
+			if(found!=null){
+				return found;
+			}
+		}
+		return null;
 	}
 	
 	private static double ParseSeconds(string text){

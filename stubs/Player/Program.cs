@@ -17,7 +17,7 @@ class Program{
 			lines.CompleteAdding();
 		});
 		reader.IsBackground=true;
-		Console.Error.WriteLine("Player commands: click SEL | hold SEL SECONDS | type SEL TEXT | back | wait SECONDS | screen | quit  (SEL: #id or attr=value)");
+		Console.Error.WriteLine("Player commands: click SEL | hold SEL SECONDS | type SEL TEXT | back | wait SECONDS | screen | scroll PIXELS | quit  (SEL: #id or attr=value)");
 		PlayerHost host=PlayerHost.Start();
 		reader.Start();
 		while(true){

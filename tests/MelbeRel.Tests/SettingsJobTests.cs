@@ -126,7 +126,8 @@ namespace MelbeRel.Tests
         [Fact]
         public void Fingering_TapMovesTheTickIsKeptAndTheDemoBlinks()
         {
-            string data = Game.NewDataDir();
+            string data;
+            Game.StartWithDownloadedSong(out data);
             PlayerHost player = StartInSettings(data);
             player.Run("click #ToFingering", "wait 0.3");
             Element list = UI.document.getElementById("FingeringDataList");
@@ -148,8 +149,29 @@ namespace MelbeRel.Tests
             string screen = player.Run("back", "wait 0.4");
             Assert.Contains("== screen Settings ==", screen);
 
-            StartInSettings(data).Run("click #ToFingering", "wait 0.3");
+            player = StartInSettings(data);
+            screen = player.Run("click #ToFingering", "wait 0.3");
             Assert.True(IsTicked(UI.document.getElementById("FingeringDataList").getElementByAttribute("rowid", "7")));
+
+            // The last pattern, Random, lies below the screen: scrolled to, ticked, kept.
+            Assert.DoesNotContain("rowid=16", screen);
+            player.Run("scroll 1000", "click rowid=16");
+            Assert.True(IsTicked(UI.document.getElementById("FingeringDataList").getElementByAttribute("rowid", "16")));
+            player = StartInSettings(data);
+            player.Run("click #ToFingering", "wait 0.3");
+            Assert.True(IsTicked(UI.document.getElementById("FingeringDataList").getElementByAttribute("rowid", "16")));
+
+            // A Classical game then places its tiles at random columns: rows 1-13 follow none of the fixed patterns.
+            player.Run("back", "wait 0.4", "back", "wait 0.4", "click #ModeClassical");
+            Assert.Contains("== screen Piano ==", Game.Until(player, s => s.Contains("== screen Piano ==") && s.Contains("#UsageHelpDlg")));
+            string columns = "";
+            for (int n = 1; n <= 13; n++)
+                columns += (int.Parse(UI.document.getElementById("row" + n)["dataindex"]) + 1).ToString();
+            for (int mode = 1; mode < 16; mode++)
+            {
+                string pattern = ScreenPiano.ModeSequences[mode].Replace(";", "");
+                Assert.NotEqual((pattern + pattern + pattern + pattern).Substring(0, 13), columns);
+            }
         }
 
         [Fact]
