@@ -162,8 +162,8 @@ namespace MelbeRel.Tests
             Assert.True(IsTicked(UI.document.getElementById("FingeringDataList").getElementByAttribute("rowid", "16")));
 
             // A Classical game then places its tiles at random columns: rows 1-13 follow none of the fixed patterns.
-            player.Run("back", "wait 0.4", "back", "wait 0.4", "click #ModeClassical");
-            Assert.Contains("== screen Piano ==", Game.Until(player, s => s.Contains("== screen Piano ==") && s.Contains("#UsageHelpDlg")));
+            player.Run("back", "wait 0.4", "back", "wait 0.4");
+            Game.Open(player, "ModeClassical");
             string columns = "";
             for (int n = 1; n <= 13; n++)
                 columns += (int.Parse(UI.document.getElementById("row" + n)["dataindex"]) + 1).ToString();
