@@ -183,7 +183,7 @@ namespace MelbeRel.Server
                 };
                 for (int i = 0; i < s.Notes.Length; i++)
                 {
-                    r.Sections.Add(MakeSection(s.KaraokeID, i, s.Notes[i], s.Lyrics[i]));
+                    r.Sections.Add(MakeSection(s.KaraokeID, i, s.Notes[i], s.Lyrics[i], i == s.Notes.Length - 1));
                 }
                 r.Info.SectionCount = r.Sections.Count;
                 r.Info.Size = 44 + (long)Math.Ceiling((SongLength(r) + 1) * SampleRate) * 2;
@@ -192,8 +192,10 @@ namespace MelbeRel.Server
             return list;
         }
 
-        /// <summary>A section from note tokens and lyric tokens: each note token (not "-") takes the next lyric token.</summary>
-        private static ServerSection MakeSection(int karaokeId, int index, string notes, string lyrics)
+        /// <summary>A section from note tokens and lyric tokens: each note token (not "-") takes the next lyric token.
+        /// The song's last section ends with the song's end: a rest with no note or text where the last note ends
+        /// (the game takes a stream's last key as its end, not as a note).</summary>
+        private static ServerSection MakeSection(int karaokeId, int index, string notes, string lyrics, bool isLast)
         {
             string[] n = notes.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             string[] t = lyrics.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -217,6 +219,7 @@ namespace MelbeRel.Server
                 string text = k < t.Length ? t[k] : string.Empty;
                 sb.AppendFormat(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4}", times[k][0], times[k][1], keyNotes[k], text, times[k][1] > Beat ? 2 : 0);
             }
+            if (isLast) sb.AppendFormat(CultureInfo.InvariantCulture, ";{0},0,,,1", times[times.Count - 1][0] + times[times.Count - 1][1]);
             return new ServerSection
             {
                 KaraokeID = karaokeId,

@@ -118,8 +118,10 @@ namespace MelbeRel.Tests
             Assert.False(SystemManager.MusicInstance.IsMusicPaused);
             Assert.True(SystemManager.MusicInstance.GetAudioTime() > t3 + 0.5f);
 
-            // the end: the next selected song (1001) loads and plays on the same screen
-            screen = Until(p, s => s.Contains("1 一 1 闪"));
+            // the end: the last word is highlighted, then the next selected song (1001) loads and plays on the same screen
+            int most = 0;
+            screen = Until(p, s => { most = Math.Max(most, CountHighlighted()); return s.Contains("1 一 1 闪"); });
+            Assert.Equal(keys.Count(k => k.Text.Length > 0), most);
             Assert.Contains("== screen Karaoke ==", screen);
             p.Wait(2);
             Assert.True(SystemManager.MusicInstance.GetAudioTime() > 1f);
@@ -132,7 +134,9 @@ namespace MelbeRel.Tests
             PlayerHost p = Game.StartWithDownloadedSong();
             Assert.Contains(V("RecordingFlag"), Open(p, "#ModeSingInShow", "Karaoke"));
             Assert.True(SystemManager.MicrophoneInstance.IsRecording);
-            float total = SystemManager.MusicInstance.TotalSeconds;
+            float total = SystemManager.MusicInstance.TotalSeconds, end;
+            using (SongDatabase db = new SongDatabase())
+                end = AudioClipKey.FromSections(db.SongSectionGetByKaraokeId(1001)).Max(k => k.Text.Length > 0 ? k.StartTime + k.Duration : 0);
 
             string screen = Until(p, s => s.Contains("== screen Progress"));
             Assert.Contains(V("MergingNow"), screen);
@@ -142,7 +146,7 @@ namespace MelbeRel.Tests
             Assert.Equal(1001, kept.KaraokeID);
             Assert.Equal((int)KaraokeType.Show, kept.Type);
             float seconds = CheckFiles(kept);
-            Assert.InRange(seconds, 5f, total + 0.5f);                  // the voice from the music's start to the song's end
+            Assert.InRange(seconds, end - 0.2f, total + 0.5f);          // the voice from the music's start to the end of the last word
 
             screen = Tab(p, "ButtonShownSongs");
             Assert.Contains("[click rowid=" + kept.ID + "] Twinkle", screen);
@@ -163,8 +167,8 @@ namespace MelbeRel.Tests
         {
             PlayerHost p = Game.StartWithDownloadedSong();
             Open(p, "#ModeSingInTap", "Piano");
-            string screen = TapTiles(p, 13);
-            Assert.Equal(12, SystemManager.MusicInstance.CurClipIndex);  // each tap played its part of the song
+            string screen = TapTiles(p, 14);
+            Assert.Equal(14, SystemManager.MusicInstance.CurClipIndex);  // each tap played its part of the song, the last its last note
             Assert.Contains("== screen Progress", screen);              // the last tile ends the game: merge progress
             Assert.Contains(V("MergingNow"), screen);
             Root(p);

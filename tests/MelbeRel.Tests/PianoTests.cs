@@ -1,8 +1,11 @@
 // Issue 5: the piano modes from the Player (jobs 14 classical, 15 arcade, 16 arcade plus, 20 quit, 21 game reports,
 // and job 1's notes count after a game) with a song downloaded through the game's own flow, and the rules they rest on.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using MelbeRel.Common;
+using MelbeRel.Mobile.DB;
 using MelbeRel.Mobile.Model;
 using PowerUI;
 using Xunit;
@@ -14,7 +17,7 @@ namespace MelbeRel.Tests
     [Collection("EngineHost")]
     public class PianoTests
     {
-        const int LastRow = 13;        // song 1001 has 14 notes: rows 1..13 after the start row
+        const int LastRow = 14;        // song 1001 has 14 notes: a row each after the start row
 
         /// <summary>The tile to tap in row n with the default fingering 1234 (Classical, Arcade).</summary>
         static string Tile(int n) { return "#row" + n + "_" + ((n - 1) % 4 + 1); }
@@ -85,19 +88,22 @@ namespace MelbeRel.Tests
             Assert.Contains("#row2_", s);
             Assert.DoesNotContain("#row3_", s);
 
-            s = p.Run("click key=start", "wait 0.2");
+            List<AudioClipKey> keys;
+            using (SongDatabase db = new SongDatabase())
+                keys = AudioClipKey.FromSections(db.SongSectionGetByKaraokeId(1001));
+            s = p.Run("click key=start", "wait 1.05");                                                 // the prelude, up to the first note
             Assert.Contains("#row3_", s);
             for (int n = 1; n <= LastRow; n++)
             {
                 Assert.Contains("[click " + Tile(n) + "] (div.piano-block #7233ff)", s);                // the theme-coloured target
-                s = p.Run("click " + Tile(n), n < LastRow ? "wait 0.35" : "screen");
+                float start = keys[n - 1].StartTime;                                                    // the music waits where its note starts:
+                Assert.InRange(SystemManager.MusicInstance.GetAudioTime(), start - 0.01f, start + 0.1f); // each tile played its own note
+                s = p.Run("click " + Tile(n), n == LastRow ? "screen" : keys[n - 1].Duration > 0.5f ? "wait 1.1" : "wait 0.6");
                 if (n <= LastRow - 4)
                 {
                     Assert.Contains("#row" + (n + 3) + "_", s);                                  // scrolled one row
                     Assert.DoesNotContain("#row" + (n + 4) + "_", s);
                 }
-                if (n > 1 && n < LastRow)
-                    Assert.Equal(n - 1, SystemManager.MusicInstance.CurClipIndex);                // its part of the song plays
             }
             var shown = new System.Collections.Generic.List<int>();
             for (int i = 0; i < 40; i++, p.Wait(0)) if ((s = p.Screen()).Contains("== screen GameReportL2 ==")) shown.Add(Score(s));
@@ -106,11 +112,11 @@ namespace MelbeRel.Tests
             string[] types = ScreenGameReport.GetReportsTypes();
             Assert.Equal(0, Int(s, types[2]));
             int offset = Int(s, V("TimeOffset"));
-            Assert.Equal(Math.Max(500, 14 * 300 - 1000 * Int(s, types[3]) - 500 * offset), Score(s));   // score sum
+            Assert.Equal(Math.Max(500, 15 * 300 - 1000 * Int(s, types[3]) - 500 * offset), Score(s));   // score sum
 
             ReportToRoot(p);
-            Assert.True(Shows(Until(p, x => Shows(x, notes + 14), 2), notes + 14));
-            Assert.True(Shows(Game.Start(data).Screen(), notes + 14));                                   // kept across starts
+            Assert.True(Shows(Until(p, x => Shows(x, notes + 15), 2), notes + 15));
+            Assert.True(Shows(Game.Start(data).Screen(), notes + 15));                                   // kept across starts
         }
 
         [Fact]
@@ -155,8 +161,9 @@ namespace MelbeRel.Tests
             for (int n = 1; n <= LastRow; n++)
             {
                 int row = n;
-                Until(p, x => Top("row" + row) >= 640 || (row == LastRow && Top("row" + row) >= 0) || x.Contains("GameFailedDlg"), 4);
-                string s = p.Run("click " + Tile(n));
+                string s = Until(p, x => Top("row" + row) >= 640 || (row == LastRow && Top("row" + row) >= 0) || x.Contains("GameFailedDlg"), 4);
+                Assert.Contains("[click " + Tile(n) + "] (div.piano-block #7233ff)", s);              // it comes into view
+                s = p.Run("click " + Tile(n));
                 Assert.DoesNotContain("GameFailedDlg", s);
             }
             string r = Until(p, x => x.Contains("== screen GameReportL2"), 3);
@@ -248,19 +255,23 @@ namespace MelbeRel.Tests
         {
             string data;
             PlayerHost p = Game.StartWithDownloadedSong(out data);
-            // game 1: start, one right tap, a wrong tap, finish; game 2: start, a wrong tap, finish
+            // game 1: start, 8 fast right taps (the second section's first note, tile 8, comes too fast), a wrong tap, finish;
+            // game 2: start, a wrong tap, finish
             Open(p, "ModeClassical");
-            p.Run("click key=start", "wait 0.2", "click #row1_1", "wait 0.2", "click #row2_3", "wait 0.1", "click #GameFailedFinish");
+            string s = p.Run("click key=start", "wait 0.2");
+            for (int n = 1; n <= 8; n++) s = p.Run("click " + Tile(n), "wait 0.02");
+            Assert.Contains(V("TapSlower"), s);
+            p.Run("click #row9_2", "wait 0.1", "click #GameFailedFinish");
             Until(p, x => x.Contains("== screen RootMenu"), 3);
             Open(p, "ModeClassical");
             p.Run("click key=start", "wait 0.2", "click #row1_2", "wait 0.1", "click #GameFailedFinish");
             Until(p, x => x.Contains("== screen RootMenu"), 3);
 
-            string s = p.Run("click #ToSettings", "wait 0.3", "click #ToGameReport", "wait 0.3");
+            s = p.Run("click #ToSettings", "wait 0.3", "click #ToGameReport", "wait 0.3");
             string[] types = ScreenGameReport.GetReportsTypes();
             for (int i = 0; i < 8; i++) Assert.Contains("[click rowid=" + (i + 1) + "] " + types[i], s);
             string song = "Twinkle Twinkle Little Star";
-            int[] expected = { 2, -1, 2, 0, 3 };                                                     // games, -, wrong taps, too fast, taps
+            int[] expected = { 2, -1, 2, 1, 10 };                                                    // games, -, wrong taps, too fast, taps
             for (int i = 0; i < expected.Length; i++)
             {
                 if (expected[i] < 0) continue;

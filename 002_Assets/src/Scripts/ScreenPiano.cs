@@ -1243,7 +1243,7 @@ public class ScreenPiano : ScreenBaseSong
         {
             this.MoveDownToNextRow(curTargetClipIndex);
         }
-        else
+        else if (!isLastLayer) // the last layer's rows are not counted (MoveDownToNextRow)
         {
             //retrain automove in Arcade need not adjust rowmoving
             rowMovedCount--;

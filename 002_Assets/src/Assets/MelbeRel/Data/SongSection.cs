@@ -8,6 +8,7 @@ namespace MelbeRel.Mobile.DB
     /// Streams: the keys of the section, "startTime,duration,note,text,keyType" joined by ';'
     /// (times in seconds from the start of the song's audio; note = NoteHelper note letters, e.g. "5" or "1c";
     /// keyType = (int)AudioClipKeyType: 0 note, 1 rest, 2 tie, 3 slur; text has no ',' or ';').
+    /// The last key of a song's last section is the song's end (a rest where the last note ends), not a note.
     /// </summary>
     public class SongSection
     {

@@ -19,7 +19,8 @@ namespace MelbeRel.Common
         public const int Chinese = 1;
     }
 
-    /// <summary>One playable note (clip) of a song: where it is in the song's audio and what it shows.</summary>
+    /// <summary>One playable note (clip) of a song: where it is in the song's audio and what it shows.
+    /// Id is its position counted from 1 (ScreenPiano plays audioClipKeys[Id - 1] for the tile keyed Id).</summary>
     public class AudioClipKey
     {
         public string Id { get; set; }
@@ -50,7 +51,7 @@ namespace MelbeRel.Common
                     lastNote = k.Note;
                     keys.Add(new AudioClipKey
                     {
-                        Id = keys.Count.ToString(),
+                        Id = (keys.Count + 1).ToString(),
                         StartTime = k.StartTime,
                         Duration = k.Duration,
                         IsFirstInSongSection = first,

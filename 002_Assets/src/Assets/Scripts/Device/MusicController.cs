@@ -111,7 +111,7 @@ namespace OmniPianoLogic
             if (Source.clip == null || duration <= 0f)
                 return;
             float now = Source.time;
-            bool continues = Source.isPlaying && !isFirstInSection && now >= startTime - 0.5f && now <= startTime + duration;
+            bool continues = Source.isPlaying && !isFirstInSection && now <= startTime + duration;
             if (isPressTooFast || continues)
             {
                 staticEndTime = Mathf.Max(staticEndTime, startTime + duration);
