@@ -213,6 +213,11 @@ namespace MelbeRel.Tests
             s = p.Run("click rowid=" + k.ID, "wait 0.3", "click #SingleTextareaSubmit");
             Assert.Contains(Required("Intro"), s);                               // no intro yet
             p.Run("back", "wait 0.4");
+            p.Run("back", "wait 0.4");                                           // the list returns to the member center, never opened
+            Assert.Contains("Singer1", OnScreen(p, "MemberCenter"));
+            p.Run("back", "wait 0.4");
+            s = p.Run("click #ToSettings", "wait 0.3", "click #ToUpload", "wait 0.5");
+            Assert.Contains("== screen DownloadedSongs ==", s);
             Upload(p, k, "My first show");
 
             Entry e = Stored(st => st.Uploads.FirstOrDefault(x => x.User == name));

@@ -78,6 +78,9 @@ public class ScreenMemberCenter : ScreenBase
         if (isDebugging)
             LogUtil.D(TAG, "OnScreenResult() entered.");
 
+        // Also reached as the upload list's result without having been started: shows the user and returns with that bundle.
+        if (dataBundle == null) dataBundle = bundle;
+        OnStartScreen(dataBundle);
         base.OnScreenResult(bundle);
     }
 }
