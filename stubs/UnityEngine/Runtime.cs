@@ -17,7 +17,7 @@ namespace UnityEngine
         public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        private static float unscaledDeltaTime;
+        public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 

@@ -297,6 +297,8 @@ namespace MelbeRel.Tests
                     "share music to session: t | d | wechat_thumbnail.png | http://x/ | http://x/a.mp3",
                     "share video to session: t | d | wechat_thumbnail.png | http://x/" },
                     Marshal.PtrToStringUTF8(wechat_sdk_received()).TrimEnd('\n').Split('\n'));
+                Application.platform = was;
+                Assert.False(wc.IsWXAppInstalledAndSupported());                   // off the iPhone the SDK is not there
             }
             finally { Application.platform = was; }
         }

@@ -178,6 +178,27 @@ namespace MelbeRel.Tests
         }
 
         [Fact]
+        public void Microphone_ASecondRecordingKeepsItsStart_AndOnceStoppedGivesItsMp3()
+        {
+            PlayerHost p = Game.Start();
+            UniversalMicrophone mic = SystemManager.MicrophoneInstance;
+            mic.StartRecording();
+            p.Wait(0.5);
+            mic.StopRecording();                                        // read half-way round the microphone's 1 s clip
+            mic.StartRecording();
+            mic.IsPaused = true;                                        // as Sing in show does until the music starts
+            p.Wait(0.8);
+            mic.IsPaused = false;
+            p.Wait(0.4);
+            mic.StopRecording();
+            byte[] wav = File.ReadAllBytes(UnitySystemUtil.LocalRecordWavFile);
+            Assert.InRange(BitConverter.ToInt32(wav, 40) / 2f / BitConverter.ToInt32(wav, 24), 1.1f, 1.5f);   // from its start
+            byte[] mp3 = mic.GetAudioData(false);
+            Assert.Equal(0xFF, mp3[0]);                                 // MPEG frame sync
+            Assert.InRange(mp3.Length, 1500, 4500);                     // 16 kbps
+        }
+
+        [Fact]
         public void Recording_KeptUnderTheModeThatRecorded_NothingKeptWithoutOne()
         {
             PlayerHost p = Game.StartWithDownloadedSong();

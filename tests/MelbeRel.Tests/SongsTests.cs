@@ -85,6 +85,9 @@ namespace MelbeRel.Tests
             Assert.Contains("rowid=1003", s);
             Assert.DoesNotContain("rowid=1004", s);
             Assert.Contains("#SSPullUpToRefresh", s);
+
+            p.Command("type #KeywordsToSearch no such song");                 // a word searched before the list was cleared
+            Assert.DoesNotContain("[click rowid=", Until(p, x => !x.Contains("rowid=1001")));
         }
 
         [Fact]

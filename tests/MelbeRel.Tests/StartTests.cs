@@ -1,6 +1,7 @@
 // Issue 2: the start (the Player's scene → ToolbarRoot → ScreenBase.Initiate → root menu) and the view's CSS
 // reaching ComputedStyle offsets through the project's own StyleSheet.
 using PowerUI;
+using PowerUI.Css;
 using Xunit;
 
 namespace MelbeRel.Tests
@@ -46,6 +47,8 @@ namespace MelbeRel.Tests
             Assert.Equal(320, rows[1].Style.Computed.OffsetTop);
             Assert.Equal(960, rows[3].Style.Computed.OffsetTop);
             Assert.Equal(180, rows[0].childNodes[1].Style.Computed.OffsetLeft);
+            // a rule's last declaration may end at '}' without its ';'
+            Assert.Equal(2, new StyleSheet(UI.document, ".a{top:1px;left:2px}").GetStyleBySelector(".a").Properties.Count);
         }
     }
 }

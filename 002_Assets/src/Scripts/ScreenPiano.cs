@@ -1345,7 +1345,7 @@ public class ScreenPiano : ScreenBaseSong
                 text = text.EnsureLessThan(MaxLettersPerNote);
             }
 
-            sb.AppendFormat(NoteHelper.GetLyricsWithNotes(true, key.Note, text, (i == min), curSong.Lang == 1, true));
+            sb.Append(NoteHelper.GetLyricsWithNotes(true, key.Note, text, (i == min), curSong.Lang == 1, true));
         }
 
         elementLyricsLineHighlight.innerHTML = sb.ToString();
@@ -1378,7 +1378,7 @@ public class ScreenPiano : ScreenBaseSong
                     text = text.EnsureLessThan(MaxLettersPerNote);
                 }
              
-                sb.AppendFormat(NoteHelper.GetLyricsWithNotes(false, key.Note, text, false, curSong.Lang == 1, true));
+                sb.Append(NoteHelper.GetLyricsWithNotes(false, key.Note, text, false, curSong.Lang == 1, true));
             }
 
             elementLyricsLineNext.innerHTML = sb.ToString();

@@ -233,6 +233,7 @@ public class UniversalMicrophone : MonoBehaviour
             ConstantData.SampleRate = minFreq;
 
             wavFileStream = null;
+            readHead = 0;
 
             getAudioSource.clip = Microphone.Start(deviceName, true, 1, ConstantData.SampleRate);
 
@@ -243,6 +244,7 @@ public class UniversalMicrophone : MonoBehaviour
         }
         catch(System.Exception e) {
               LogUtil.E (TAG,"StartRecording() GOT exception message:{0},StackTrace:{1}.",e.Message,e.StackTrace);
+              isRecording = false;
         }
     }
 
@@ -283,6 +285,7 @@ public class UniversalMicrophone : MonoBehaviour
             getAudioSource.clip = null;
 
             WaveHelper.SaveAfterTrimSilenceEnd(wavFileStream,null, frequency, channels);
+            fullFilePath = UnitySystemUtil.LocalRecordWavFile;
 
             if (recordingStoppedCallBack != null)
                 recordingStoppedCallBack();
@@ -293,7 +296,7 @@ public class UniversalMicrophone : MonoBehaviour
    {
        byte[] soundBytes=null;
 
-       if (Application.platform == RuntimePlatform.Android)
+       if (Application.platform == RuntimePlatform.Android || getAudioSource.clip == null)
        {
             if (File.Exists(fullFilePath)) {
                 soundBytes = Mp3StreamHelper.EncodeWavFileToMP3Bytes(fullFilePath, 16);

@@ -194,22 +194,24 @@ public class WeChatBinding
 	
 	//检测微信是否已被用户安装  
 	public static bool IsWXAppInstalled() {  
-		return _isWXAppInstalled();  
+		return Application.platform == RuntimePlatform.IPhonePlayer && _isWXAppInstalled();  
 	}  
 	
 	//判断当前微信的版本是否支持OpenApi
 	public static bool IsWXAppSupportApi() {  
-		return _isWXAppSupportApi();  
+		return Application.platform == RuntimePlatform.IPhonePlayer && _isWXAppSupportApi();  
 	}  
 	
 	//微信未安装的话可以引导用户去下载微信  
 	public static void OpenWXAppOnAppStore() {  
-		_openWXAppOnAppStore();  
+		if(Application.platform == RuntimePlatform.IPhonePlayer){  
+			_openWXAppOnAppStore();  
+		}  
 	}  
 	
 	public static bool OpenWXApp()  
 	{  
-	   return _openWXApp();  
+	   return Application.platform == RuntimePlatform.IPhonePlayer && _openWXApp();  
 	}  
 
 }

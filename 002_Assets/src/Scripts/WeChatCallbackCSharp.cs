@@ -133,7 +133,7 @@ public class WeChat: MonoBehaviour
 			m_description = description;
 			m_webpageUrl = webpageUrl;
 			m_timeline = timeline;
-			StartCoroutine (WaitForRequest (new WWW (imageUrl)));
+			StartCoroutine (WaitForRequest (new WWW (imageUrl), title, description, webpageUrl, timeline));
 		}
 	}
 	
@@ -152,16 +152,17 @@ public class WeChat: MonoBehaviour
 		}
 	}  
 	
-	private IEnumerator WaitForRequest (WWW www)  
+	private IEnumerator WaitForRequest (WWW www, string title, string description, string webpageUrl, bool timeline)  
 	{  
 		yield return www;  
 		
 		// check for errors  
 		if (www.error == null)  {
-			ShareNewsContent(m_title, m_description, www.texture, m_webpageUrl, m_timeline); 
+			ShareNewsContent(title, description, www.texture, webpageUrl, timeline); 
 		} else {  
 			Callback(ReturnCode.ERROR_COMMON, "Image url texture not found");
 		}       
+		www.Dispose();
 	} 
 	
 	//检测微信是否已被用户安装  

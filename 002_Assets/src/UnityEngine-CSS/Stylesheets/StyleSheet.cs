@@ -231,7 +231,8 @@ namespace PowerUI.Css{
 				
 				c=lexer.Peek();
 				
-				while(c!='}' && c!='<' && c!=StringReader.NULL){
+				// A value ends at ';', or at '}' when the last declaration has no ';':
+				while((c!='}' || !isAttribute) && c!='<' && c!=StringReader.NULL){
 					
 					if(isAttribute){
 						
@@ -251,7 +252,7 @@ namespace PowerUI.Css{
 					}else{
 						
 						// Stop reading it:
-						if(c==';'){
+						if(c==';' || c=='}'){
 							
 							// Drop out of attribute value mode:
 							isAttribute=true;
@@ -277,8 +278,10 @@ namespace PowerUI.Css{
 						
 					}
 					
-					// Skip the current character:
-					lexer.Read();
+					// Skip the current character (a '}' is left to end the block):
+					if(c!='}'){
+						lexer.Read();
+					}
 					
 					c=lexer.Peek();
 				}

@@ -250,7 +250,7 @@ public class ToolbarRoot : MonoBehaviour
     #region Toast and loading box
     /// <summary>
     /// Shows msg in the toast. With isAutoHide it hides itself after 2 seconds (then onHidden is called);
-    /// otherwise it stays until ToastMessageHide.
+    /// otherwise it stays until ToastMessageHide. A toast replaced by the next one is hidden first (its onHidden runs).
     /// </summary>
     public void ToastMessageShow(string msg, VoidToVoidCallBack onHidden = null, bool isAutoHide = true)
     {
@@ -259,6 +259,8 @@ public class ToolbarRoot : MonoBehaviour
             LogUtil.E(TAG, "ToastMessageShow() IGNORED AS #{0} is missing; msg={1}.", BaseUI.ToastMessageId, msg);
             return;
         }
+        if (toastHiddenCallBack != null)
+            ToastMessageHide();
         toast.innerHTML = msg ?? string.Empty;
         toast.style.display = "block";
         toastHiddenCallBack = onHidden;

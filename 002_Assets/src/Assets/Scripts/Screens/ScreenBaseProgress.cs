@@ -17,6 +17,7 @@ public class ScreenBaseProgress: ScreenBase {
     protected static int msgLen;
     protected static int msgIndex;
     protected bool progressDone;
+    private Coroutine msgCoroutine;
     public bool ProgressDone {
 		get {
 			return progressDone;
@@ -37,7 +38,8 @@ public class ScreenBaseProgress: ScreenBase {
         }
         elemMsg.style.display = "block"; 
         progressDone=false;
-        ToolbarRoot.Instance.StartCoroutine(CoroutineAnimateMsg());
+        if (msgCoroutine != null) ToolbarRoot.Instance.StopCoroutine(msgCoroutine);
+        msgCoroutine = ToolbarRoot.Instance.StartCoroutine(CoroutineAnimateMsg());
     }
     public static void SetHintMsgs() {
         if (msgs!=null) {

@@ -1103,9 +1103,13 @@ namespace PowerUI.Css
 		
 		/// <summary>Sets the pixel height of inner and padded heights.</summary>
 		public void SetPixelHeight(bool tellHandler){
-			// Amend height with max height:
+			// Amend height with min & max height:
 			if(InnerHeight>MaximumHeight){
 				InnerHeight=MaximumHeight;
+			}
+			
+			if(InnerHeight<MinimumHeight){
+				InnerHeight=MinimumHeight;
 			}
 
 			PaddedHeight=InnerHeight+PaddingBottom;

@@ -279,7 +279,6 @@ public class SystemManager : MonoBehaviour, ISystemManager
             if (deltaTimeLeft < checkInternetAtThisIntervalMinimum)
             {
                 LogUtil.D(TAG, "TestInternetConnection() IGNORED as not reach {0} seconds after last check(Time.realtimeSinceStartup={1},SystemManager.lastTimeInternetWereChecked={2}).", checkInternetAtThisIntervalMinimum, Time.realtimeSinceStartup, lastTimeInternetWereChecked);
-                lastTimeInternetWereChecked = Time.realtimeSinceStartup;
                 yield break;
             }
         }
@@ -303,13 +302,19 @@ public class SystemManager : MonoBehaviour, ISystemManager
         catch (System.Exception ex)
         {
             LogUtil.W(TAG, "TestInternetConnection() GOT exception message:{0}.", ex.Message);
+            UnitySystemUtil.SavedNetworkStatus = false;
+            isWaitingInternetCheckResponse = false;
+            if (failedCallBack != null)
+            {
+                failedCallBack();
+            }
             yield break;
         }
         
         timeTaken = 0;
         while (!r.isDone)
         {
-            timeTaken += Time.deltaTime;
+            timeTaken += Time.unscaledDeltaTime;
             if (timeTaken > maxTime)
             {
                 UnitySystemUtil.SavedNetworkStatus = false;

@@ -391,6 +391,7 @@ public class ScreenServerSongs : ScreenDataList
         
         if (string.IsNullOrEmpty (keyword)) {
             lastRequestType = RequestType.Songs;
+            lastSearchKeyword = keyword;
             Instance.SetHtml ();
             yield break;
         }

@@ -34,6 +34,8 @@ public class ScreenFingering : ScreenDataList
 
     private FingeringMode selectedMode;
 
+    private Coroutine demoCoroutine;
+
     //Constructor
 
     public ScreenFingering(string elementId, ScreenPage parent)
@@ -56,13 +58,13 @@ public class ScreenFingering : ScreenDataList
         selectedMode = (FingeringMode) PlayerPrefs.GetInt(PrefName, 1);      
         base.OnStartScreen(bundle);
         isShowingDemo = true;
-        ToolbarRoot.Instance.StartCoroutine(CoroutineShowDemo(selectedMode));
+        demoCoroutine = ToolbarRoot.Instance.StartCoroutine(CoroutineShowDemo(selectedMode));
     }
 
     public override void OnClickReturn(UIEvent uiEvent)
     {
         isShowingDemo = false;
-        ToolbarRoot.Instance.StopCoroutine("CoroutineShowDemo");
+        if (demoCoroutine != null) ToolbarRoot.Instance.StopCoroutine(demoCoroutine);
         base.OnClickReturn(uiEvent);
     }
 
@@ -249,7 +251,7 @@ public class ScreenFingering : ScreenDataList
         element1.innerHTML = string.Empty;
         element.innerHTML = tickImgTemplate;
         selectedMode = (FingeringMode)rowid;
-        ToolbarRoot.Instance.StartCoroutine(CoroutineShowDemo(selectedMode));
+        demoCoroutine = ToolbarRoot.Instance.StartCoroutine(CoroutineShowDemo(selectedMode));
         PlayerPrefs.SetInt(PrefName, rowid);
     }
 }

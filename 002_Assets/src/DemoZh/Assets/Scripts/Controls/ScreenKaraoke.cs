@@ -729,7 +729,7 @@ public class ScreenKaraoke : ScreenBaseSong
         curAutoPlayIndex = -1;
         curAutoPlayEndTime = 0.0f;
 
-        while (curAutoPlayIndex <= totalClipCount - 1)
+        while (curAutoPlayIndex <= totalClipCount)
         {
             // 查看是否被暂停了，如果是则在此等待继续播放（切换页面时会暂停播放）。
             while (SystemManager.MusicInstance.IsMusicPaused)
@@ -839,18 +839,19 @@ public class ScreenKaraoke : ScreenBaseSong
             lastEndTime = curAutoPlayEndTime;
 
             // 检查是否已经播放结束.
-            if (curAutoPlayIndex >= totalClipCount - 1)
+            if (curAutoPlayIndex >= totalClipCount)
             {
                 if (isDebugging)
                 {
-                    LogUtil.D(TAG, "CoroutineAutoPlay() RETURNED AS curIndex == totalClipCount - 1.");
+                    LogUtil.D(TAG, "CoroutineAutoPlay() RETURNED AS curIndex == totalClipCount.");
                 }
                 OnPlayToEnd();
                 yield break;
             }
 
-            // 获得下一音频的开始时间，并播放当前音频.
-            curAutoPlayEndTime = audioClipKeys[curAutoPlayIndex + 1].StartTime;
+            // 获得下一音频的开始时间（最后一个音频取其结束时间），并播放当前音频.
+            curAutoPlayEndTime = curAutoPlayIndex + 1 < totalClipCount ? audioClipKeys[curAutoPlayIndex + 1].StartTime
+                : audioClipKeys[curAutoPlayIndex].StartTime + audioClipKeys[curAutoPlayIndex].Duration;
             if (curAutoPlayEndTime > 0.1f)
             {
                 curAutoPlayEndTime = curAutoPlayEndTime - 0.1f;
