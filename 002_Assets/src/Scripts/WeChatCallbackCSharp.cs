@@ -50,11 +50,6 @@ public class WeChat: MonoBehaviour
 	//单例指针  
 	protected static WeChat instance;
 
-	private string m_title;
-	private string m_description;
-	private string m_webpageUrl;
-	private bool m_timeline;
-
 	String thumbnailName = "wechat_thumbnail.png";
 	String contentName = "wechat_content.png";
 	//初始化微信id  
@@ -129,10 +124,6 @@ public class WeChat: MonoBehaviour
 			string webpageUrl, bool timeline) {  
 		
 		if (IsWXAppInstalledAndSupported(false)) {
-			m_title = title;
-			m_description = description;
-			m_webpageUrl = webpageUrl;
-			m_timeline = timeline;
 			StartCoroutine (WaitForRequest (new WWW (imageUrl), title, description, webpageUrl, timeline));
 		}
 	}
