@@ -377,9 +377,9 @@ protected override void OnRecordingStopped () {
 		return;
 	}
 	
-	KaraokeType type = KaraokeType.Piano;
+	KaraokeType type = KaraokeType.Show;
   if(EnterPlayCommand == ScreenCommand.StartPianoSingInTap){
-   	type = KaraokeType.Tap;
+   	type = KaraokeType.Practise;
   }
   
 	ToolbarRoot.Instance.MainActivityLogic.SaveKaraokeToDB(type, this.curSong, gameReport.TimeUsed);

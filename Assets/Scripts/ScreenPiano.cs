@@ -1595,7 +1595,7 @@ public class ScreenPiano : ScreenBaseSong
 
                    DoWeixinShare(title, StaticUrl.UrlShareSongScore, description, thumbnailPath, isFriend);
 
-                   WeiboType type = selectedIndex == 0 ? WeiboType.Wechat : WeiboType.WechatFriendCircle;
+                   WeiboType type = selectedIndex == 0 ? WeiboType.ShareToWeChatGroup : WeiboType.ShareToWeChatFriend;
                    ToolbarRoot.Instance.MainActivityLogic.SendAddWeiboRequest(type, string.Format("{0}-{1}\"", title, totalScore));
                }
                catch (Exception ex)

@@ -4,7 +4,6 @@ namespace MelbeRel.Mobile.Enums {
     /// </summary>
     public enum HintCompType {
         NoHint               = 0,
-        PianoHint            = 1,
-        Piano                = PianoHint
+        PianoHint            = 1
     }
 }

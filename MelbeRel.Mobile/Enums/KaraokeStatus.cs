@@ -7,10 +7,6 @@ namespace MelbeRel.Mobile.Enums {
         Recorded            = 10,
         Uploaded            = 11,
         UploadedFailed      = 12,
-        All                 = 99,
-        // list scopes of the recordings lists: any status, to upload (recorded), to share (uploaded)
-        Unavailable         = All,
-        UploadedToServer    = Recorded,
-        ShareShowToWeChat   = Uploaded
+        All                 = 99
     }
 }

@@ -4,10 +4,6 @@ namespace MelbeRel.Mobile.Enums {
     /// </summary>
     public enum KaraokeType {
         Show            = 0,
-        Practise        = 1,
-        Piano           = Show,
-        Tap             = Practise,
-        tape            = Practise,
-        Practice        = Practise
+        Practise        = 1
     }
 }

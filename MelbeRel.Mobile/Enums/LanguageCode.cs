@@ -5,8 +5,6 @@ namespace MelbeRel.Mobile.Enums {
     public enum LanguageCode {
         Mandarin        = 0,
         English         = 1,
-        Cantonese       = 2,
-        Chinese         = Mandarin,
-        Zh              = Mandarin
+        Cantonese       = 2
     }
 }

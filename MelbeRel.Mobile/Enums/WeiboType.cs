@@ -6,10 +6,6 @@ namespace MelbeRel.Mobile.Enums {
         LearnRecord=0,
         Recommend4MoneyPoint=1,
         ShareToWeChatFriend=2,
-        ShareToWeChatGroup=3,
-        Wechat=ShareToWeChatGroup,
-        WechatFriendCircle=ShareToWeChatFriend,
-        WechatFriendsCircle=ShareToWeChatGroup,
-        WechatFriend=ShareToWeChatFriend
+        ShareToWeChatGroup=3
     }
 }

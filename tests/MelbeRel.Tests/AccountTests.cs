@@ -249,7 +249,7 @@ namespace MelbeRel.Tests
             OnScreen(p, "MemberCenter");
             Entry e = null;
             for (int i = 0; i < 50 && e == null; i++) { p.Wait(0.1); e = Stored(st => st.Shares.FirstOrDefault(x => x.User == name)); }
-            Assert.Equal((int)WeiboType.WechatFriendsCircle, e.Int1);
+            Assert.Equal((int)WeiboType.ShareToWeChatGroup, e.Int1);
             Assert.Equal(string.Format(V("ShareShowToWechatDescription"), k.SongName), e.Text1);
         }
 

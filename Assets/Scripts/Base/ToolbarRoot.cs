@@ -124,7 +124,7 @@ public class ToolbarRoot : MonoBehaviour
         Loom.Clear();
         // The kept language first: screens read UI.Variables while they set up. Until one is kept, English (the view's).
         UI.Language = PlayerPrefs.GetString(ScreenLanguage.LanguageSetting, "en");
-        UnitySystemUtil.Language = UI.Language == "cn" ? LanguageCode.Chinese : LanguageCode.English;
+        UnitySystemUtil.Language = UI.Language == "cn" ? LanguageCode.Mandarin : LanguageCode.English;
         ScreenProgress.Init();
         ScreenBase.Initiate();
         SwitchLoadingMsgBox(false);

@@ -338,10 +338,10 @@ public class ScreenDownloadedSongs : ScreenDataList
                             songs = songDb.SongGetAllInPage(1, 0, true, false);
                             break;
                         case SongCategoryToShow.ShownSongs:
-                            songs = songDb.KaraokeGetAllOfCategoryInPageToSong(1, 0, KaraokeType.Show, KaraokeStatus.Unavailable);
+                            songs = songDb.KaraokeGetAllOfCategoryInPageToSong(1, 0, KaraokeType.Show, KaraokeStatus.All);
                             break;
                         case SongCategoryToShow.PractisedSongs:
-                            songs = songDb.KaraokeGetAllOfCategoryInPageToSong(1, 0, KaraokeType.Practice, KaraokeStatus.Unavailable);
+                            songs = songDb.KaraokeGetAllOfCategoryInPageToSong(1, 0, KaraokeType.Practise, KaraokeStatus.All);
                             break;
                         default:
                             break;
@@ -352,10 +352,10 @@ public class ScreenDownloadedSongs : ScreenDataList
                     switch (showCategory)
                     {
                         case SongCategoryToShow.ShownSongs:
-                            songs = songDb.KaraokeGetAllOfCategoryInPageToSong(1, 0, KaraokeType.Show, KaraokeStatus.UploadedToServer);
+                            songs = songDb.KaraokeGetAllOfCategoryInPageToSong(1, 0, KaraokeType.Show, KaraokeStatus.Recorded);
                             break;
                         case SongCategoryToShow.PractisedSongs:
-                            songs = songDb.KaraokeGetAllOfCategoryInPageToSong(1, 0, KaraokeType.Practice, KaraokeStatus.UploadedToServer);
+                            songs = songDb.KaraokeGetAllOfCategoryInPageToSong(1, 0, KaraokeType.Practise, KaraokeStatus.Recorded);
                             break;
                         default:
                             break;
@@ -365,10 +365,10 @@ public class ScreenDownloadedSongs : ScreenDataList
                     switch (showCategory)
                     {
                         case SongCategoryToShow.ShownSongs:
-                            songs = songDb.KaraokeGetAllOfCategoryInPageToSong(1, 0, KaraokeType.Show, KaraokeStatus.ShareShowToWeChat);
+                            songs = songDb.KaraokeGetAllOfCategoryInPageToSong(1, 0, KaraokeType.Show, KaraokeStatus.Uploaded);
                             break;
                         case SongCategoryToShow.PractisedSongs:
-                            songs = songDb.KaraokeGetAllOfCategoryInPageToSong(1, 0, KaraokeType.Practice, KaraokeStatus.ShareShowToWeChat);
+                            songs = songDb.KaraokeGetAllOfCategoryInPageToSong(1, 0, KaraokeType.Practise, KaraokeStatus.Uploaded);
                             break;
                         default:
                             break;
@@ -446,7 +446,7 @@ public class ScreenDownloadedSongs : ScreenDataList
                         displayUserName = UI.Variables["PlayUserName"];
                     }
                     dateTime = ShowInfoHelper.GetPrettyDate(song.EnterTime,
-                        UnitySystemUtil.Language == LanguageCode.Zh);
+                        UnitySystemUtil.Language == LanguageCode.Mandarin);
                 }
                 if (string.IsNullOrEmpty(displayUserName))
                 {
@@ -710,7 +710,7 @@ public class ScreenDownloadedSongs : ScreenDataList
                         var shareUrl = StaticUrl.GetUrlShareKaraoke(ko.UploadedKaraokeID);
                         DoWeixinShare(title, shareUrl, description, imageUrl, isWeChatShareTimeline);
 
-                        WeiboType webboType = (0 == selectedIndex) ? WeiboType.WechatFriendsCircle : WeiboType.WechatFriend;
+                        WeiboType webboType = (0 == selectedIndex) ? WeiboType.ShareToWeChatGroup : WeiboType.ShareToWeChatFriend;
                         ToolbarRoot.Instance.MainActivityLogic.SendAddWeiboRequest(webboType, description);
                         #endregion
                     }

@@ -112,7 +112,7 @@ public class ScreenKaraoke : ScreenBaseSong
         InitPlayingSongData();
 
         //当是KO版歌曲的时候，才显示钢琴皮切换提示控件
-        if (curSong != null && curSong.HintCompType == HintCompType.Piano)
+        if (curSong != null && curSong.HintCompType == HintCompType.PianoHint)
         {
             if (EnterPlayCommand == ScreenCommand.StartPianoSingInShow)
             {

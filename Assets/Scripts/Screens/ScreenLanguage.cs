@@ -177,7 +177,7 @@ public class ScreenLanguage : ScreenDataList
             IsLanguageChanged = true;
             if (language == "cn")
             {
-                UnitySystemUtil.Language = LanguageCode.Chinese;
+                UnitySystemUtil.Language = LanguageCode.Mandarin;
             }
             else
             {
