@@ -126,7 +126,7 @@ curSong = db.SongSimpleGetByPrimaryKey(karaId);
 
 SetSelectedSongIds(db);
 
-if(curSong != null && curSong.SongId > 0){
+if(curSong != null && curSong.SongID > 0){
 }else{
 	db.Dispose();
 	string notice = UI.Variables["RecordDataNotExist"];
@@ -334,7 +334,7 @@ protected void CheckToSwapLayer(bool isDownward, bool isAnimating, float duratio
 protected virtual void SetLayerHtmlWithLoop(Element layer, bool isFirstLayer) {
 }
 
-protected virtual void RediectToScreenProgress() {
+protected virtual void RedirectToScreenProgress() {
   HideGameLayers();
   
   SystemManager.MusicInstance.StopCachedSound();

@@ -264,7 +264,7 @@ public class ScreenPiano : ScreenBaseSong
     private int pressingEffectColumnIndex = 0;
 
     //css class of block border
-    private string csslockBorder = "piano-block-border";
+    private string cssBlockBorder = "piano-block-border";
 
  
     public ScreenPiano(string elementId,ScreenPage parent) :base(elementId,parent)
@@ -346,7 +346,7 @@ public class ScreenPiano : ScreenBaseSong
     {
         gameFailedDlg.style.display = "none";
 
-        if (StaticConfig.TotalSavedPiaoKeys < NotesPerRevive)
+        if (StaticConfig.TotalSavedPianoKeys < NotesPerRevive)
         {
             ToolbarRoot.Instance.PopAlertDialog(
                 string.Format(UI.Variables["NotEnoughNotesToRevive"], NotesPerRevive),
@@ -369,7 +369,7 @@ public class ScreenPiano : ScreenBaseSong
                 }
                 else //continue,flash effect
                 {
-                    StaticConfig.TotalSavedPiaoKeys -= NotesPerRevive;
+                    StaticConfig.TotalSavedPianoKeys -= NotesPerRevive;
                     DoGameFailedContinue();
 
                     CheckAndShowLyricsDlg();
@@ -393,7 +393,7 @@ public class ScreenPiano : ScreenBaseSong
 
         //resume Music
         if (EnterPlayCommand != ScreenCommand.StartPianoArcade)
-            SystemManager.MusicInstance.UnpauseMusicMusicDirectly(false, EnterPlayCommand == ScreenCommand.StartPianoClassical, audioClipKeys[playedClipIndex].StartTime);
+            SystemManager.MusicInstance.UnpauseMusicDirectly(false, EnterPlayCommand == ScreenCommand.StartPianoClassical, audioClipKeys[playedClipIndex].StartTime);
     }
     private void OnClickGameFailedFinish(UIEvent uiEvent)
     {
@@ -439,7 +439,7 @@ public class ScreenPiano : ScreenBaseSong
 
                 gameFailedDlg.style.display = "none";
 
-                RediectToScreenProgress(); 
+                RedirectToScreenProgress(); 
 
                 return;
             }
@@ -505,12 +505,12 @@ public class ScreenPiano : ScreenBaseSong
         if (EnterPlayCommand == ScreenCommand.StartPianoPlay || EnterPlayCommand == ScreenCommand.StartPianoSingInShow)
             return;
 
-        StaticConfig.TotalSavedPiaoKeys += this.clickKeyCount + this.pressKeyCount;
+        StaticConfig.TotalSavedPianoKeys += this.clickKeyCount + this.pressKeyCount;
 
         gameReport.TapCount = this.clickKeyCount + this.pressKeyCount;
         dataBundle.ResultInt = gameReport.TapCount;
         gameReport.PlayMode = (int)this.EnterPlayCommand;
-        gameReport.SongId = curSong.SongId;
+        gameReport.SongId = curSong.SongID;
         gameReport.Score = this.totalScore;
         using (SongDatabase db = new SongDatabase())
         {
@@ -1100,7 +1100,7 @@ public class ScreenPiano : ScreenBaseSong
 				  isArcadeGameStopped = false;
 				  //play Music ,delay 0.2 seconds so that clips MoveUpTiles completed
 				  SystemManager.MusicInstance.IsMusicPaused = true;
-				  ToolbarRoot.Instance.DoActionAfterDelay(0.2f,()=>{ SystemManager.MusicInstance.UnpauseMusicMusicDirectly(true, false, audioClipKeys[playedClipIndex].StartTime); });
+				  ToolbarRoot.Instance.DoActionAfterDelay(0.2f,()=>{ SystemManager.MusicInstance.UnpauseMusicDirectly(true, false, audioClipKeys[playedClipIndex].StartTime); });
                   ToolbarRoot.Instance.StartCoroutine(CoroutineAutoPlay(curTargetBlockId,true));
 				break;
             case ScreenCommand.StartPianoSingInTap:
@@ -1165,18 +1165,18 @@ public class ScreenPiano : ScreenBaseSong
 
 
         //show effect,temporarily here,shoud roll back
-        bool showtEffect=true;
+        bool showEffect=true;
         //for avoiding mutiple effect each left
         if (curTargetClipIndex < MaxLettersPerNote)
         {
             if (EnterPlayCommand == ScreenCommand.StartPianoPlay || EnterPlayCommand == ScreenCommand.StartPianoSingInShow)
             {
-                showtEffect=false;
+                showEffect=false;
             }
         }
 
 			//show effect
-        if (showtEffect)
+        if (showEffect)
         {
             int columnIndex = SafeConvert.ToInt32(clickedElement.parentNode.parentNode["dataindex"]);
             ToolbarRoot.Instance.ShowClickedEffect(columnIndex, this.tapPerBarOfSong);
@@ -1474,14 +1474,14 @@ public class ScreenPiano : ScreenBaseSong
         int lastId  = layerShowedCount++ * this.layerRowCount;
          
         //the progress index start at  - 1
-        int retrieveCounToll = this.totalClipCount - lastId - (playedClipIndex + 1);
+        int retrieveCountTotal = this.totalClipCount - lastId - (playedClipIndex + 1);
 
         int retrieveCount = layerRowCount;
 
-        if (retrieveCounToll > 0)
+        if (retrieveCountTotal > 0)
         {
-            int count = Math.Min(retrieveCounToll, layerRowCount);
-            layer.innerHTML = this.CreateRowsHtml(lastId, count,  retrieveCounToll <= layerRowCount);
+            int count = Math.Min(retrieveCountTotal, layerRowCount);
+            layer.innerHTML = this.CreateRowsHtml(lastId, count,  retrieveCountTotal <= layerRowCount);
 
             this.SetEventHandlers4PianoKey(layer);
 
@@ -1646,7 +1646,7 @@ public class ScreenPiano : ScreenBaseSong
 
             dialogLyrics.style.display = "none";
 
-			RediectToScreenProgress();    
+			RedirectToScreenProgress();    
 			
 			return true;
 		}
@@ -1959,11 +1959,11 @@ public class ScreenPiano : ScreenBaseSong
 
 			if (j == tapPerBarOfSong - 1)
 			{
-				sb.AppendFormat(blockTemplateNoRightBorder, elementId, clipText, key, rightKeys, wrongKeys, nextId, describe, csslockBorder);
+				sb.AppendFormat(blockTemplateNoRightBorder, elementId, clipText, key, rightKeys, wrongKeys, nextId, describe, cssBlockBorder);
 			}
 			else
 			{
-				sb.AppendFormat(blockTemplate, elementId, clipText, key, rightKeys, wrongKeys, nextId, describe,csslockBorder);
+				sb.AppendFormat(blockTemplate, elementId, clipText, key, rightKeys, wrongKeys, nextId, describe,cssBlockBorder);
 		 	}
                 if (setCurValues)
                 {
@@ -1976,7 +1976,7 @@ public class ScreenPiano : ScreenBaseSong
 
         if (lastId == 0)
         {
-			sb.AppendFormat(layerBottomRow,csslockBorder,tapPerBarOfSong==3?string.Empty:layerBottomRowBlock4);
+			sb.AppendFormat(layerBottomRow,cssBlockBorder,tapPerBarOfSong==3?string.Empty:layerBottomRowBlock4);
 		
         }
         string html = sb.ToString();
@@ -2053,7 +2053,7 @@ public class ScreenPiano : ScreenBaseSong
         currentModeSequence = sequenceStr.SplitToIntArray(";");
         if (tapPerBarOfSong == 3)
         {
-            csslockBorder = "piano-blockof3-border";
+            cssBlockBorder = "piano-blockof3-border";
 			
             int[] tmp=currentModeSequence ;
             if (currentModeSequence.Length == 4)
@@ -2072,7 +2072,7 @@ public class ScreenPiano : ScreenBaseSong
         }
         else
         {
-            csslockBorder = "piano-block-border";
+            cssBlockBorder = "piano-block-border";
             layerRowCount = 8;
         }
     }

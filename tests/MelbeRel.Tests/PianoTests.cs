@@ -74,7 +74,7 @@ namespace MelbeRel.Tests
         {
             string data;
             PlayerHost p = Game.StartWithDownloadedSong(out data);
-            int notes = StaticConfig.TotalSavedPiaoKeys;
+            int notes = StaticConfig.TotalSavedPianoKeys;
             string s = Open(p, "ModeClassical");
             Assert.Contains(V("Start"), s);
             Assert.Contains("#row2_", s);
@@ -116,7 +116,7 @@ namespace MelbeRel.Tests
         {
             string data;
             PlayerHost p = Game.StartWithDownloadedSong(out data);
-            Assert.Equal(300, StaticConfig.TotalSavedPiaoKeys);
+            Assert.Equal(300, StaticConfig.TotalSavedPianoKeys);
             Open(p, "ModeClassical");
             string s = p.Run("click key=start", "wait 0.2", "click #row1_1", "wait 0.2", "click #row3_4", "wait 0.2");
             Assert.DoesNotContain("GameFailedDlg", s);                                              // not the target row: ignored
@@ -128,7 +128,7 @@ namespace MelbeRel.Tests
             s = p.Run("click #GameFailedContinue", "wait 0.1");
             Assert.Contains(string.Format(V("ReviveNeedNote"), 300), s);
             s = p.Run("click #AlertDlgButton1", "wait 0.2");                                       // ensure: revive
-            Assert.Equal(0, StaticConfig.TotalSavedPiaoKeys);
+            Assert.Equal(0, StaticConfig.TotalSavedPianoKeys);
             Assert.DoesNotContain("GameFailedDlg", s);
             s = p.Run("click #row2_2", "wait 0.3");                                                 // plays on
             Assert.Contains("#row5_", s);
@@ -137,7 +137,7 @@ namespace MelbeRel.Tests
             Assert.Contains(string.Format(V("NotEnoughNotesToRevive"), 300), s);
             s = p.Run("click #AlertDlgButton0", "wait 0.1");
             s = ListToRoot(p);
-            Assert.Equal(3, StaticConfig.TotalSavedPiaoKeys);                                       // start + 2 right taps
+            Assert.Equal(3, StaticConfig.TotalSavedPianoKeys);                                       // start + 2 right taps
             Assert.True(Shows(Until(p, x => Shows(x, 3), 2), 3));
         }
 

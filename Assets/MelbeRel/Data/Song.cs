@@ -19,9 +19,6 @@ namespace MelbeRel.Mobile.DB
         /// <summary>The server's song id (a song may have several karaoke versions).</summary>
         public int SongID { get; set; }
 
-        /// <summary>Same as SongID (both spellings are read by the screens).</summary>
-        public int SongId { get { return SongID; } set { SongID = value; } }
-
         public string Name { get; set; }
         public string NameEn { get; set; }
 

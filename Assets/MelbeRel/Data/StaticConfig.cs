@@ -50,7 +50,7 @@ namespace MelbeRel.Mobile.Model
             set { SetString("CurUserFullName", value); }
         }
 
-        public static int TotalSavedPiaoKeys
+        public static int TotalSavedPianoKeys
         {
             get { return UnityEngine.PlayerPrefs.GetInt("TotalSavedPiaoKeys", 0); }
             set { UnityEngine.PlayerPrefs.SetInt("TotalSavedPiaoKeys", value); UnityEngine.PlayerPrefs.Save(); }

@@ -185,10 +185,10 @@ namespace PowerUI.Css
 		/// Lights knows the correct one to return unless the element has its own style set.</summary>
 		public Value GetClassStyle(CssProperty property){
 			if(!string.IsNullOrEmpty(ClassSelector)){
-				SelectorStyle xd=Element.Document.getStyleBySelector(ClassSelector);
+				SelectorStyle selectorStyle=Element.Document.getStyleBySelector(ClassSelector);
 				Value v;
-				if(xd!=null){
-					v=xd[property];
+				if(selectorStyle!=null){
+					v=selectorStyle[property];
 					if(v!=null){
 						return v;
 					}
@@ -197,13 +197,13 @@ namespace PowerUI.Css
 				// Check extra selectors:
 				if(ExtraClassSelectors!=null){
 					for(int i=ExtraClassSelectors.Length-1;i>=0;i--){
-						xd=Element.Document.getStyleBySelector(ExtraClassSelectors[i]);
+						selectorStyle=Element.Document.getStyleBySelector(ExtraClassSelectors[i]);
 						
-						if(xd==null){
+						if(selectorStyle==null){
 							continue;
 						}
 						
-						v=xd[property];
+						v=selectorStyle[property];
 						
 						if(v!=null){
 							return v;
@@ -220,10 +220,10 @@ namespace PowerUI.Css
 		/// Lights knows the correct one to return unless the element has its own style set.</summary>
 		public Value GetClassStyle(string property){
 			if(!string.IsNullOrEmpty(ClassSelector)){
-				SelectorStyle xd=Element.Document.getStyleBySelector(ClassSelector);
+				SelectorStyle selectorStyle=Element.Document.getStyleBySelector(ClassSelector);
 				Value v;
-				if(xd!=null){
-					v=xd[property];
+				if(selectorStyle!=null){
+					v=selectorStyle[property];
 					if(v!=null){
 						return v;
 					}
@@ -232,13 +232,13 @@ namespace PowerUI.Css
 				// Check extra selectors:
 				if(ExtraClassSelectors!=null){
 					for(int i=ExtraClassSelectors.Length-1;i>=0;i--){
-						xd=Element.Document.getStyleBySelector(ExtraClassSelectors[i]);
+						selectorStyle=Element.Document.getStyleBySelector(ExtraClassSelectors[i]);
 						
-						if(xd==null){
+						if(selectorStyle==null){
 							continue;
 						}
 						
-						v=xd[property];
+						v=selectorStyle[property];
 						
 						if(v!=null){
 							return v;
@@ -285,10 +285,10 @@ namespace PowerUI.Css
 		/// Lights knows the correct one to return unless the element has its own style set.</summary>
 		public Value GetIDStyle(CssProperty property){
 			if(!string.IsNullOrEmpty(IDSelector)){
-				SelectorStyle xd=Element.Document.getStyleBySelector(IDSelector);
+				SelectorStyle selectorStyle=Element.Document.getStyleBySelector(IDSelector);
 				
-				if(xd!=null){
-					return xd[property];
+				if(selectorStyle!=null){
+					return selectorStyle[property];
 				}
 			}
 			
@@ -299,10 +299,10 @@ namespace PowerUI.Css
 		/// Lights knows the correct one to return unless the element has its own style set.</summary>
 		public Value GetIDStyle(string property){
 			if(!string.IsNullOrEmpty(IDSelector)){
-				SelectorStyle xd=Element.Document.getStyleBySelector(IDSelector);
+				SelectorStyle selectorStyle=Element.Document.getStyleBySelector(IDSelector);
 				
-				if(xd!=null){
-					return xd[property];
+				if(selectorStyle!=null){
+					return selectorStyle[property];
 				}
 			}
 			
@@ -860,18 +860,18 @@ namespace PowerUI.Css
 				
 				// Now add them, front to back.
 				for(int i=0;i<ExtraClassSelectors.Length;i++){
-					string xYc=classes[i];
-					if(xYc==string.Empty){
+					string className=classes[i];
+					if(className==string.Empty){
 						continue;
 					}
 					
 					if(i!=0){
-						xYc="."+xYc;
+						className="."+className;
 					}
 					
-					ExtraClassSelectors[i]=xYc;
+					ExtraClassSelectors[i]=className;
 					
-					AddStyle(xYc,type);
+					AddStyle(className,type);
 				}
 				
 				// Now add the last:

@@ -113,7 +113,7 @@ public class ScreenLoading : ScreenBaseProgress
         Song song = null;
         using (SongDatabase db = new SongDatabase())
             song = db.SongSimpleGetByPrimaryKey(StaticConfig.CurKaraokeID);
-        if (song == null || song.SongId <= 0) {
+        if (song == null || song.SongID <= 0) {
             OnLoadFailed(StaticConfig.CurKaraokeID);
             yield break;
         }

@@ -65,7 +65,7 @@ namespace OmniPianoLogic
         }
 
         /// <summary>Plays key keyIndex (0-based) of an 88-key piano; key 48 is A4 = 440 Hz.</summary>
-        public void PlayPiaoKeyOfIndex(int keyIndex)
+        public void PlayPianoKeyOfIndex(int keyIndex)
         {
             if (keyIndex < 0 || keyIndex > 87)
                 return;

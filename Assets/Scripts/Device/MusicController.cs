@@ -89,7 +89,7 @@ namespace OmniPianoLogic
         /// Ends a pause. seekToStart: go on from startTime, else from where it stopped.
         /// isClassical: the taps play the music part by part, so only the pause flag is cleared.
         /// </summary>
-        public void UnpauseMusicMusicDirectly(bool seekToStart, bool isClassical, float startTime)
+        public void UnpauseMusicDirectly(bool seekToStart, bool isClassical, float startTime)
         {
             isMusicPaused = false;
             if (isClassical || Source.clip == null)

@@ -263,7 +263,7 @@ public class ScreenBase {
     public virtual bool OnDownloadDataResponse(RequestType type, string result, int code, string msg) {
         return false;
     }
-    public static void SwithPullToRefresh(string id, int count) {
+    public static void SwitchPullToRefresh(string id, int count) {
 	    if (count >= 4) {
             BaseUI.ShowElementById(id); 
 	    } else {

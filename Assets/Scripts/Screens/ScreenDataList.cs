@@ -424,7 +424,7 @@ public class ScreenDataList : ScreenBase
         SetEventHandlers4DataRow();
     }
 
-    protected void SwithPullToRefresh(string id)
+    protected void SwitchPullToRefresh(string id)
     {
         if (curCountInPage >= ScrollPageSize+1)
         {

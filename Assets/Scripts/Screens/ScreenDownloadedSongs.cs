@@ -710,8 +710,8 @@ public class ScreenDownloadedSongs : ScreenDataList
                         var shareUrl = StaticUrl.GetUrlShareKaraoke(ko.UploadedKaraokeID);
                         DoWeixinShare(title, shareUrl, description, imageUrl, isWeChatShareTimeline);
 
-                        WeiboType webboType = (0 == selectedIndex) ? WeiboType.ShareToWeChatGroup : WeiboType.ShareToWeChatFriend;
-                        ToolbarRoot.Instance.MainActivityLogic.SendAddWeiboRequest(webboType, description);
+                        WeiboType weiboType = (0 == selectedIndex) ? WeiboType.ShareToWeChatGroup : WeiboType.ShareToWeChatFriend;
+                        ToolbarRoot.Instance.MainActivityLogic.SendAddWeiboRequest(weiboType, description);
                         #endregion
                     }
                     catch (System.Exception ex)

@@ -283,7 +283,7 @@ public class ScreenKaraoke : ScreenBaseSong
             // Continue...
             SystemManager.MicrophoneInstance.IsPaused = false;
             ToolbarRoot.Instance.ToastMessageHide();
-            SystemManager.MusicInstance.UnpauseMusicMusicDirectly(false, false, 0f);
+            SystemManager.MusicInstance.UnpauseMusicDirectly(false, false, 0f);
         }
     }
 
@@ -671,7 +671,7 @@ public class ScreenKaraoke : ScreenBaseSong
                 yield break;
             }
 
-            SystemManager.AudioInstance.PlayPiaoKeyOfIndex(keyNo);
+            SystemManager.AudioInstance.PlayPianoKeyOfIndex(keyNo);
             yield break;
         }
 
@@ -683,7 +683,7 @@ public class ScreenKaraoke : ScreenBaseSong
             keyNo = NoteHelper.GetKeyIndexOfNote(notes[noteCount].ToString(), songKeyOffset);
             if (keyNo >= 0)
             {
-                SystemManager.AudioInstance.PlayPiaoKeyOfIndex(keyNo);
+                SystemManager.AudioInstance.PlayPianoKeyOfIndex(keyNo);
             }
 
             noteCount++;
@@ -930,7 +930,7 @@ public class ScreenKaraoke : ScreenBaseSong
           && SystemManager.MicrophoneInstance.IsRecording)
         {
             ToolbarRoot.Instance.StartCoroutine(DoStopRecording());
-            RediectToScreenProgress();
+            RedirectToScreenProgress();
         }
         else
         {
@@ -982,7 +982,7 @@ public class ScreenKaraoke : ScreenBaseSong
         else
         {
             ToolbarRoot.Instance.StartCoroutine(DoStopRecording());
-            RediectToScreenProgress();
+            RedirectToScreenProgress();
         }
 
         return true;

@@ -16,7 +16,7 @@ public class ScreenProgress : ScreenBaseProgress {
     
     private const string TAG = "ScreenProgress";
     
-    private const int MaxMilisecondsShowProgress = 300000; // 300 seconds
+    private const int MaxMillisecondsShowProgress = 300000; // 300 seconds
     
     #region UI Elements;
     private Element elemTitle;
@@ -99,7 +99,7 @@ public class ScreenProgress : ScreenBaseProgress {
             elemProgressHint.innerHTML = UI.Variables["Uploading"];
         }
         
-        ToolbarRoot.Instance.StartTimer(MaxMilisecondsShowProgress, delegate(object sender, System.Timers.ElapsedEventArgs e) {
+        ToolbarRoot.Instance.StartTimer(MaxMillisecondsShowProgress, delegate(object sender, System.Timers.ElapsedEventArgs e) {
             Loom.QueueOnMainThread((System.Action)delegate() {
                 ToolbarRoot.Instance.StopTimer();
                 if (ProgressDone){

@@ -14,7 +14,7 @@ using Melberel.Mobile.Util;
 public class ScreenPurchase : ScreenBase {
     
     private const string TAG = "ScreenPurchase";
-    private const int MaxMilisecondsShowProgress = 300000; // 300 seconds
+    private const int MaxMillisecondsShowProgress = 300000; // 300 seconds
     
     private bool isPurchasing = false;
     private bool isPurchaseDone = false;
@@ -77,7 +77,7 @@ public class ScreenPurchase : ScreenBase {
         IsPurchasing = false;
         IsPurchaseDone = false;
         
-        ToolbarRoot.Instance.StartTimer(MaxMilisecondsShowProgress, delegate(object sender, System.Timers.ElapsedEventArgs e) {
+        ToolbarRoot.Instance.StartTimer(MaxMillisecondsShowProgress, delegate(object sender, System.Timers.ElapsedEventArgs e) {
             Loom.QueueOnMainThread((System.Action)delegate() {
                 ToolbarRoot.Instance.StopTimer();
                 if (!IsPurchasing){

@@ -123,7 +123,7 @@ public class ScreenRoot : ScreenBase
         
         elementSavedPianoKeys = elem = HtmlElement.getElementByAttribute ("id", "TotalSavedPianoKeys");            
         if (elementSavedPianoKeys != null) {
-            elementSavedPianoKeys.innerHTML = StaticConfig.TotalSavedPiaoKeys.ToString ();            
+            elementSavedPianoKeys.innerHTML = StaticConfig.TotalSavedPianoKeys.ToString ();            
         }
         
         elementNewSavedKeyCount = HtmlElement.getElementByAttribute ("id", "NewSavedKeyCount");            
@@ -151,7 +151,7 @@ public class ScreenRoot : ScreenBase
             
             ToolbarRoot.Instance.PopAlertDialog (string.Format (UI.Variables ["GotNotesOnEverydayAccess"], 300),
                                                  null, delegate(int selectedIndex) {
-                StaticConfig.TotalSavedPiaoKeys += 300;
+                StaticConfig.TotalSavedPianoKeys += 300;
                 DoEnumerator (CoroutineShowNewSavedKeys (300));
             }, new string[]{ UI.Variables ["Ensure"] }, null, false); 
             StaticConfig.LastTimeAccessApp = System.DateTime.UtcNow;
@@ -168,7 +168,7 @@ public class ScreenRoot : ScreenBase
         yield return ToolbarRoot.Instance.StartCoroutine (Wait.WaitForSecRealtime (1f));
         
         elementNewSavedKeyCount.style.display = "none";
-        elementSavedPianoKeys.innerHTML = StaticConfig.TotalSavedPiaoKeys.ToString ();            
+        elementSavedPianoKeys.innerHTML = StaticConfig.TotalSavedPianoKeys.ToString ();            
     }
     
     private void OnClickToMemberCenter (UIEvent uiEvent)

@@ -87,8 +87,8 @@ public class ScreenGameReportL2 : ScreenDataList
                 idList.Add(reports[i].SongId);
             }
         }
-        int count2 = idList.Count;
-        for (int j = 0; j < count2; j++)
+        int idCount = idList.Count;
+        for (int j = 0; j < idCount; j++)
         {
             if (j > 0)
             {
