@@ -98,8 +98,7 @@ public class ScreenBaseSong : ScreenBase {
 		
 			gameReport = new GameReport();
 	
-		bool isShowUsage = (PlayerPrefs.GetInt("ShowUsage", 1) == 1);
-		if (isShowUsage)
+		if (PlayerPrefs.GetInt(ScreenSettings.PrefNameShowUsage, 1) == 1)
 		{
 			ScreenBase.SwitchShowUsageHelpDlg(true, EnterPlayCommand);
 			isShowingDialogUsage = true;
@@ -121,7 +120,6 @@ public class ScreenBaseSong : ScreenBase {
 	
 public IEnumerator DoLoadCurrentSongData(int karaId) {
 SongDatabase db = new SongDatabase();
-int kr = karaId;
 curSong = db.SongSimpleGetByPrimaryKey(karaId);
 
 SetSelectedSongIds(db);
@@ -130,7 +128,7 @@ if(curSong != null && curSong.SongID > 0){
 }else{
 	db.Dispose();
 	string notice = UI.Variables["RecordDataNotExist"];
-	notice = string.Format(notice, UI.Variables["Piano"], UI.Variables["Familiar"], kr);
+	notice = string.Format(notice, UI.Variables["Piano"], UI.Variables["Familiar"], karaId);
 	ToolbarRoot.Instance.PopAlertDialog(UI.Variables["FriendlyHint"], notice,
 		delegate(int selectedIndex) {
 		SetScreenResult(dataBundle);
@@ -138,7 +136,7 @@ if(curSong != null && curSong.SongID > 0){
 		yield break;
 }
 
-songSections = db.SongSectionGetByKaraokeId(kr);
+songSections = db.SongSectionGetByKaraokeId(karaId);
 audioClipKeys = AudioClipKey.FromSections(songSections);
 totalClipCount = audioClipKeys.Count;
 tapPerBarOfSong = curSong.TapPerBar == 3 ? 3 : 4;
@@ -173,8 +171,7 @@ public void SetSelectedSongIds(SongDatabase db) {
 		allSelectedSongIds.Add(songs[i].KaraokeID);
 	}
 
-	int songId = GetSelectedToPlayKaraokeID(false);
-	StaticConfig.CurKaraokeID = songId;
+	StaticConfig.CurKaraokeID = GetSelectedToPlayKaraokeID(false);
 }
 
 protected virtual void InitPlayingSongData() {

@@ -141,7 +141,7 @@ public class ScreenChangePassword : ScreenBase {
 		}
 
 BaseUI.SwitchLoadingMsgBoxDialog(true);
-((BaseLogonedActivityLogic)ToolbarRoot.Instance.MainActivityLogic)
+ToolbarRoot.Instance.MainActivityLogic
 		.SendDownloadDataRequest(RequestType.ChangePassword, 0, 0, 0, newPassword, strConfirm);
 	}
 

@@ -323,7 +323,7 @@ public class ScreenPiano : ScreenBaseSong
     {
         if (elemReceivedScore == null) return;
 
-        if ((float)(Time.realtimeSinceStartup - lastTimeFlyScore) < 3f)
+        if (Time.realtimeSinceStartup - lastTimeFlyScore < 3f)
         {
             //plus score saved
             flyScoreSaved += score;
@@ -984,9 +984,7 @@ public class ScreenPiano : ScreenBaseSong
                 int row = SafeConvert.ToInt32(ss[0]);
                 columnIndex = SafeConvert.ToInt32(ss[1]);
                 string targetBlockId = string.Format(blockIdTemplate, row + 1, columnIndex);
-                Element targetElement = null;
-
-                targetElement = this.layerActive.getElementByAttribute("id", targetBlockId);
+                Element targetElement = this.layerActive.getElementByAttribute("id", targetBlockId);
 
                 if (targetElement == null)
                 {
@@ -1463,9 +1461,7 @@ public class ScreenPiano : ScreenBaseSong
             return;
         }
 
-        string title = string.Empty;
-
-        page.innerHTML = title;
+        page.innerHTML = string.Empty;
 
     }
 
@@ -1946,11 +1942,10 @@ public class ScreenPiano : ScreenBaseSong
                 }
                 else
                 {
-                    string empty = string.Empty;
-                    key = empty;
-                    rightKeys = empty;
-                    wrongKeys = empty;
-                    describe = empty;
+                    key = string.Empty;
+                    rightKeys = string.Empty;
+                    wrongKeys = string.Empty;
+                    describe = string.Empty;
                     clipText = string.Empty;
                     nextId = string.Empty;
                 }
@@ -1979,8 +1974,7 @@ public class ScreenPiano : ScreenBaseSong
 			sb.AppendFormat(layerBottomRow,cssBlockBorder,tapPerBarOfSong==3?string.Empty:layerBottomRowBlock4);
 		
         }
-        string html = sb.ToString();
-        return html;
+        return sb.ToString();
     }
 
 
@@ -2167,8 +2161,6 @@ public class ScreenPiano : ScreenBaseSong
 
         string curId = startId;
         
-        float lastEndTime = 0;
-
         float waitTimeInLoop = 0.1f;
 		if(!isUnpausing)
 		{
@@ -2286,7 +2278,6 @@ public class ScreenPiano : ScreenBaseSong
             }
 
 			
-			lastEndTime=curAutoPlayEndTime;
 
             //when player click a wrong key,may cause the tile reach the end,so jsut ignore
             if (curAutoPlayIndex >= totalClipCount - 1)

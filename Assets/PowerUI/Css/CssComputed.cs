@@ -837,8 +837,7 @@ namespace PowerUI.Css
 				if(hasExtra){
 					// Remove all:
 					for(int i=0;i<ExtraClassSelectors.Length;i++){
-						string gr=ExtraClassSelectors[i];
-						RemoveStyle(gr,type);
+						RemoveStyle(ExtraClassSelectors[i],type);
 					}
 					// Clear:
 					ExtraClassSelectors=null;

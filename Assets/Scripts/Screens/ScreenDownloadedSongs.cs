@@ -163,8 +163,7 @@ public class ScreenDownloadedSongs : ScreenDataList
         {
             if (bundle.FromScreen != ScreenPage.Progress)
             {
-                bool showSongUsage = (PlayerPrefs.GetInt("ShowUsage", 1) == 1);
-                if (showSongUsage)
+                if (PlayerPrefs.GetInt(ScreenSettings.PrefNameShowUsage, 1) == 1)
                 {
                     ScreenBase.SwitchShowUsageHelpDlg(true, EnterPlayCommand);
                 }

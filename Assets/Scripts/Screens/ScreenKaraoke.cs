@@ -334,7 +334,6 @@ public class ScreenKaraoke : ScreenBaseSong
         // move between 0 and 1 each layer
         int startClipIndex = layerShowedCount++ * layerTotalItemCount;
         int numberOfRemainClips = totalClipCount - startClipIndex - layerTotalItemCount;
-        int totalLayers = layerRowCount;
         if (numberOfRemainClips <= 0)
         {
             isLastLayer = true;
@@ -714,7 +713,6 @@ public class ScreenKaraoke : ScreenBaseSong
         }
 
         float audioTimeNow = 0.0f;
-        float lastEndTime = 0.0f;
 
         float waitTimeInLoop = 0.1f;
 
@@ -836,7 +834,6 @@ public class ScreenKaraoke : ScreenBaseSong
             }
 
             // Finished one clip, prepare...
-            lastEndTime = curAutoPlayEndTime;
 
             // 检查是否已经播放结束.
             if (curAutoPlayIndex >= totalClipCount)

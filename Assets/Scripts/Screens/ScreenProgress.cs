@@ -100,7 +100,7 @@ public class ScreenProgress : ScreenBaseProgress {
         }
         
         ToolbarRoot.Instance.StartTimer(MaxMillisecondsShowProgress, delegate(object sender, System.Timers.ElapsedEventArgs e) {
-            Loom.QueueOnMainThread((System.Action)delegate() {
+            Loom.QueueOnMainThread(delegate() {
                 ToolbarRoot.Instance.StopTimer();
                 if (ProgressDone){
                     return;

@@ -78,7 +78,7 @@ public class ScreenPurchase : ScreenBase {
         IsPurchaseDone = false;
         
         ToolbarRoot.Instance.StartTimer(MaxMillisecondsShowProgress, delegate(object sender, System.Timers.ElapsedEventArgs e) {
-            Loom.QueueOnMainThread((System.Action)delegate() {
+            Loom.QueueOnMainThread(delegate() {
                 ToolbarRoot.Instance.StopTimer();
                 if (!IsPurchasing){
                     return;
@@ -119,7 +119,7 @@ public class ScreenPurchase : ScreenBase {
             return;
         }
         
-        Loom.QueueOnMainThread((System.Action)delegate() {
+        Loom.QueueOnMainThread(delegate() {
             SetScreenResult(dataBundle);
         });
     }

@@ -92,7 +92,7 @@ public class ScreenRegister : ScreenBase {
     private void OnClickRegisterNickName(UIEvent uiEvent){
         if(elemRegisterNickName.value == registerNickNameHint){
             elemRegisterNickName.value = "";
-            elemRegisterNickName.className = "search-text-input";;
+            elemRegisterNickName.className = "search-text-input";
         }
     }
     
@@ -107,7 +107,7 @@ public class ScreenRegister : ScreenBase {
     private void OnClickRegisterName(UIEvent uiEvent){
         if(elemRegisterName.value == registerNameHint){
             elemRegisterName.value = "";
-            elemRegisterName.className = "search-text-input";;
+            elemRegisterName.className = "search-text-input";
         }
     }
     

@@ -143,7 +143,7 @@ public class ScreenServerSongs : ScreenDataList
             LogUtil.D (TAG, "AsynSendDownloadSongsRequest() Send Request with pageNo={0}.", pageNo);
         }
         BaseUI.SwitchLoadingMsgBoxDialog (true);
-        ((BaseLogonedActivityLogic)ToolbarRoot.Instance.MainActivityLogic).SendDownloadDataRequest (RequestType.Songs, 1, 0, 
+        ToolbarRoot.Instance.MainActivityLogic.SendDownloadDataRequest (RequestType.Songs, 1, 0, 
                                                         pageNo, string.Empty);
     }
     
@@ -280,9 +280,7 @@ public class ScreenServerSongs : ScreenDataList
 
         MemoryHelper.ClearListWithFinalize<Song> (songs);
         songs = null;
-        string html = sb.ToString ();
-        
-        return html;                
+        return sb.ToString ();                
     }
         
     /// <summary>
@@ -331,7 +329,7 @@ public class ScreenServerSongs : ScreenDataList
         if (type == RequestType.Songs && code > 0) {
             // when request songs from server , start to scan media when it search
             // available songs.
-            ((BaseLogonedActivityLogic)ToolbarRoot.Instance.MainActivityLogic).SendScanMediaDataRequest();
+            ToolbarRoot.Instance.MainActivityLogic.SendScanMediaDataRequest();
         }
 			
 		
@@ -398,7 +396,7 @@ public class ScreenServerSongs : ScreenDataList
         
         BaseUI.SwitchLoadingMsgBoxDialog (true);
         BaseUI.HideElementById (Instance.pullUpToRefreshId);
-        ((BaseLogonedActivityLogic)ToolbarRoot.Instance.MainActivityLogic).SendDownloadDataRequest (RequestType.Songs_Relative, 1, 0, 
+        ToolbarRoot.Instance.MainActivityLogic.SendDownloadDataRequest (RequestType.Songs_Relative, 1, 0, 
                                                                         0, keyword);
         lastRequestType = RequestType.Songs_Relative;
         lastSearchKeyword = keyword;

@@ -69,10 +69,8 @@ public class ScreenGameReport : ScreenDataList
             LogUtil.D(TAG, "GetDataListHtml() entered.");
         }
         string[] stringArray = GetReportsTypes();
-        int length = stringArray.Length;
         StringBuilder sb = new StringBuilder(200);
         string title = string.Empty;
-        string imageHtml = string.Empty;
         for (GameReportType type = GameReportType.Times; (int)type < 9; type++)
         {
             title = stringArray[(int)type - 1];
