@@ -169,7 +169,7 @@ public override bool OnDownloadDataResponse(RequestType type, string result, int
 	   return false;
    }
 		
-    if (result != "OK") {
+    if (result != ConstantData.ACTION_RESULT_OK) {
     	ToolbarRoot.Instance.PopAlertDialog(UI.Variables["FriendlyHint"], result,
 		    delegate(int selectedIndex) {
 		    }, new string[]{UI.Variables["Ensure"]});

@@ -276,7 +276,7 @@ public class ScreenPiano : ScreenBaseSong
 		//globe settings
 		swapOffset = 25;
 		swapMin =25;
-		swapMax = ScorePerPress;
+		swapMax = 100;
 		
     }
 
@@ -677,7 +677,7 @@ public class ScreenPiano : ScreenBaseSong
         this.pressKeyCount = 0;
 
         //theme color
-        selectedTheme = PlayerPrefs.GetString("Theme", "#7233ff");
+        selectedTheme = PlayerPrefs.GetString(ScreenTheme.ThemeSetting, ScreenTheme.DefaultTheme);
 
         if (StaticConfig.CurKaraokeID <= 0)
         {
@@ -688,7 +688,7 @@ public class ScreenPiano : ScreenBaseSong
             return;
         }
 
-        curFingeringId = PlayerPrefs.GetInt("Fingering", 1);
+        curFingeringId = PlayerPrefs.GetInt(ScreenFingering.PrefName, (int)FingeringMode.Mode1234);
         gameReport.FingeringId = curFingeringId;
 
         //result may set from parameter
@@ -1343,7 +1343,7 @@ public class ScreenPiano : ScreenBaseSong
                 text = text.EnsureLessThan(MaxLettersPerNote);
             }
 
-            sb.Append(NoteHelper.GetLyricsWithNotes(true, key.Note, text, (i == min), curSong.Lang == 1, true));
+            sb.Append(NoteHelper.GetLyricsWithNotes(true, key.Note, text, (i == min), curSong.Lang == SongLanguage.Chinese, true));
         }
 
         elementLyricsLineHighlight.innerHTML = sb.ToString();
@@ -1376,7 +1376,7 @@ public class ScreenPiano : ScreenBaseSong
                     text = text.EnsureLessThan(MaxLettersPerNote);
                 }
              
-                sb.Append(NoteHelper.GetLyricsWithNotes(false, key.Note, text, false, curSong.Lang == 1, true));
+                sb.Append(NoteHelper.GetLyricsWithNotes(false, key.Note, text, false, curSong.Lang == SongLanguage.Chinese, true));
             }
 
             elementLyricsLineNext.innerHTML = sb.ToString();
@@ -1435,14 +1435,14 @@ public class ScreenPiano : ScreenBaseSong
     }
     public IEnumerator MovePianoKeySmoothly(Element target, int start, int end)
     {
-        int i = start + MaxLettersOnTitleText;
+        int i = start + 15;
         while (i <= end)
         {
             target.style.top = string.Format("{0}%", i);
 
             yield return null;
             
-            i += MaxLettersOnTitleText;
+            i += 15;
         }
         //just in case
         target.style.top = string.Format("{0}%", end);
@@ -1692,7 +1692,7 @@ public class ScreenPiano : ScreenBaseSong
 
 		ScreenBundle bundle = new ScreenBundle();
         bundle.Command = ScreenCommand.StartGameReportL2;
-        bundle.CommandInt = 10;
+        bundle.CommandInt = (int)GameReportType.SingleGameDone;
         bundle.CommandString = string.Empty;
         //Restore current screen
 		StartScreen(ScreenPage.GameReportL2, bundle);
@@ -1759,7 +1759,7 @@ public class ScreenPiano : ScreenBaseSong
         int currentModeSequenceCount=0;
 		int clipIndex=0;
         int tmpIndexToUse = 0;
-        if (curFingeringId == 16)
+        if (curFingeringId == (int)FingeringMode.Random)
         {
             nextLayerBottomRowColumnIndex = UnityEngine.Random.Range(0, tapPerBarOfSong);
         }
@@ -1821,7 +1821,7 @@ public class ScreenPiano : ScreenBaseSong
 					tmpIndexToUse=clipIndex-1;
 				}
 				
-                if (curFingeringId == 16)
+                if (curFingeringId == (int)FingeringMode.Random)
                 {
                     indexOfKey = UnityEngine.Random.Range(0, tapPerBarOfSong);
 				}

@@ -19,7 +19,7 @@ namespace Melberel.Mobile.Util
             get
             {
                 if (!languageSet)
-                    return PlayerPrefs.GetString("Language", "cn") == "en" ? LanguageCode.English : LanguageCode.Mandarin;
+                    return PlayerPrefs.GetString(ScreenLanguage.LanguageSetting, "cn") == "en" ? LanguageCode.English : LanguageCode.Mandarin;
                 return language;
             }
             set

@@ -416,7 +416,7 @@ public class ScreenBase {
             return;
         }
         BaseUI.SwitchLoadingMsgBoxDialog(false);
-        if (result != "OK") {
+        if (result != ConstantData.ACTION_RESULT_OK) {
             ToolbarRoot.Instance.PopAlertDialog(UI.Variables["FriendlyHint"], msg,
                 delegate(int selectedIndex) {
                     return;

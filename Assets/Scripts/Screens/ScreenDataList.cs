@@ -341,7 +341,7 @@ public class ScreenDataList : ScreenBase
             LogUtil.D(TAG, "OnDownloadDataResponse() entered WITH DownloadedDataCount={0}.", code);
         }
 
-        if (result != "OK")
+        if (result != ConstantData.ACTION_RESULT_OK)
         {
             if (isDebugging)
             {

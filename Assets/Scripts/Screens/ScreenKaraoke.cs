@@ -1040,7 +1040,7 @@ public class ScreenKaraoke : ScreenBaseSong
         base.OnScreenResult(bundle);
 
         if (bundle.Command == ScreenCommand.StartLoading
-            && bundle.CommandString == "FAILED")
+            && bundle.CommandString == ScreenLoading.FailedResult)
         {
             //使用StartLoading的啟動指令渡迴設計將在RequestData為FAILED情況下，將不啟動StartLoading視圖並開始執行下一物件
             ToolbarRoot.Instance.DoActionAfterDelay(

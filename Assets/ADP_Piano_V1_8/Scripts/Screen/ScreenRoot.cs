@@ -149,10 +149,10 @@ public class ScreenRoot : ScreenBase
         System.TimeSpan timeLastAccess = System.DateTime.UtcNow - StaticConfig.LastTimeAccessApp;
         if (timeLastAccess.TotalHours > 24) {
             
-            ToolbarRoot.Instance.PopAlertDialog (string.Format (UI.Variables ["GotNotesOnEverydayAccess"], 300),
+            ToolbarRoot.Instance.PopAlertDialog (string.Format (UI.Variables ["GotNotesOnEverydayAccess"], ScreenPiano.NotesPerDayAccess),
                                                  null, delegate(int selectedIndex) {
-                StaticConfig.TotalSavedPianoKeys += 300;
-                DoEnumerator (CoroutineShowNewSavedKeys (300));
+                StaticConfig.TotalSavedPianoKeys += ScreenPiano.NotesPerDayAccess;
+                DoEnumerator (CoroutineShowNewSavedKeys (ScreenPiano.NotesPerDayAccess));
             }, new string[]{ UI.Variables ["Ensure"] }, null, false); 
             StaticConfig.LastTimeAccessApp = System.DateTime.UtcNow;
         }

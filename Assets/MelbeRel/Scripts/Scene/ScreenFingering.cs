@@ -55,7 +55,7 @@ public class ScreenFingering : ScreenDataList
         {
             LogUtil.D(TAG, "OnStartScreen() entered.");
         }
-        selectedMode = (FingeringMode) PlayerPrefs.GetInt(PrefName, 1);      
+        selectedMode = (FingeringMode) PlayerPrefs.GetInt(PrefName, (int)FingeringMode.Mode1234);      
         base.OnStartScreen(bundle);
         isShowingDemo = true;
         demoCoroutine = ToolbarRoot.Instance.StartCoroutine(CoroutineShowDemo(selectedMode));

@@ -140,13 +140,13 @@ public class ScreenGameReportL2 : ScreenDataList
                     reports = db.GameReportGetTapSumGroupBySongId();
                     break;
                 case GameReportType.HighScoreClassical:
-                    reports = db.GameReportGetHighScoreOfModeGroupBySongId(5);
+                    reports = db.GameReportGetHighScoreOfModeGroupBySongId((int)ScreenCommand.StartPianoClassical);
                     break;
                 case GameReportType.HighScoreArcade:
-                    reports = db.GameReportGetHighScoreOfModeGroupBySongId(6);
+                    reports = db.GameReportGetHighScoreOfModeGroupBySongId((int)ScreenCommand.StartPianoArcade);
                     break;
                 case GameReportType.HighScoreArcadePlus:
-                    reports = db.GameReportGetHighScoreOfModeGroupBySongId(8);
+                    reports = db.GameReportGetHighScoreOfModeGroupBySongId((int)ScreenCommand.StartPianoArcadePlus);
                     break;
                 default:
                     break;
