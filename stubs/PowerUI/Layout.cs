@@ -1,4 +1,4 @@
-// Stands in for PowerUI's layout engine: for every element, runs the first commit's ComputedStyle cascade
+// Stands in for PowerUI's layout engine: for every element, runs the ComputedStyle cascade of Assets/PowerUI
 // (tag < class < id < inline, rules from the page's StyleSheet) and a simple block layout that fills the computed
 // OffsetTop/OffsetLeft and sizes. Root = UnityEngine.Screen size; % of the parent (a height % of an auto-height parent
 // uses the nearest definite height above it); display:none takes no space; blocks stack vertically; inline-block,

@@ -1,4 +1,4 @@
-// Stands in for PowerUI's Wrench library (TypeData, StringReader, MLLexer) as used by the first commit's StyleSheet/CssProperties.
+// Stands in for PowerUI's Wrench library (TypeData, StringReader, MLLexer) as used by StyleSheet/CssProperties in Assets/PowerUI.
 using System;
 
 namespace Wrench{

@@ -1,5 +1,5 @@
-// Issue 7: logon, register, member center, change password, contact service, upload, share (jobs 22-28) through the
-// Player with the server stand-in; the internet check (30) and the WeChat component (31) through the game's own calls;
+// Logon, register, member center, change password, contact service, upload, share through the
+// Player with the server stand-in; the internet check and the WeChat component through the game's own calls;
 // then the rules they rest on (each form check, refused logon, refused register, refused password change).
 using System;
 using System.IO;

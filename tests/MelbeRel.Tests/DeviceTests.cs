@@ -1,4 +1,4 @@
-// The recording's WAV (DEVICE): the microphone's chunks are streamed with the silence before the first and after
+// The recording's WAV: the microphone's chunks are streamed with the silence before the first and after
 // the last sound cut off; a recording that never held a sound leaves no file, so the game reports it failed.
 using System;
 using System.IO;

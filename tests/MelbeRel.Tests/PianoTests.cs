@@ -1,5 +1,5 @@
-// Issue 5: the piano modes from the Player (jobs 14 classical, 15 arcade, 16 arcade plus, 20 quit, 21 game reports,
-// and job 1's notes count after a game) with a song downloaded through the game's own flow, and the rules they rest on.
+// The piano modes from the Player (classical, arcade, arcade plus, quit, game reports,
+// and the root menu's notes count after a game) with a song downloaded through the game's own flow, and the rules they rest on.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -97,14 +97,14 @@ namespace MelbeRel.Tests
                     Assert.DoesNotContain("#row" + (n + 4) + "_", s);
                 }
             }
-            var shown = new System.Collections.Generic.List<int>();
+            var shown = new List<int>();
             for (int i = 0; i < 40; i++, p.Wait(0)) if ((s = p.Screen()).Contains("== screen GameReportL2 ==")) shown.Add(Score(s));
             Assert.True(shown.Distinct().Count() > 1, "score counts up: " + string.Join(",", shown.Distinct()));
             s = p.Screen();
             string[] types = ScreenGameReport.GetReportsTypes();
             Assert.Equal(0, Int(s, types[2]));
             int offset = Int(s, V("TimeOffset"));
-            Assert.Equal(Math.Max(500, 15 * 300 - 1000 * Int(s, types[3]) - 500 * offset), Score(s));   // score sum
+            Assert.Equal(Math.Max(ScreenPiano.ScorePerSecondOffset, 15 * ScreenPiano.ScorePerClick - ScreenPiano.ScorePerOverSpeed * Int(s, types[3]) - ScreenPiano.ScorePerSecondOffset * offset), Score(s));   // score sum
 
             ReportToRoot(p);
             Assert.True(Shows(Until(p, x => Shows(x, notes + 15), 2), notes + 15));
@@ -114,9 +114,8 @@ namespace MelbeRel.Tests
         [Fact]
         public void Classical_WrongTileFails_OtherRowsIgnored_ReviveCostsNotesAndIsRefusedWithout()
         {
-            string data;
-            PlayerHost p = Game.StartWithDownloadedSong(out data);
-            Assert.Equal(300, StaticConfig.TotalSavedPianoKeys);
+            PlayerHost p = Game.StartWithDownloadedSong();
+            Assert.Equal(ScreenPiano.NotesPerDayAccess, StaticConfig.TotalSavedPianoKeys);
             Open(p, "ModeClassical");
             string s = p.Run("click key=start", "wait 0.2", "click #row1_1", "wait 0.2", "click #row3_4", "wait 0.2");
             Assert.DoesNotContain("GameFailedDlg", s);                                              // not the target row: ignored
@@ -126,7 +125,7 @@ namespace MelbeRel.Tests
             Assert.Contains("== dialog GameFailedDlg ==", s);
             Assert.Contains("[click #row2_1] (div.piano-block #ff0000)", s);
             s = p.Run("click #GameFailedContinue", "wait 0.1");
-            Assert.Contains(string.Format(V("ReviveNeedNote"), 300), s);
+            Assert.Contains(string.Format(V("ReviveNeedNote"), ScreenPiano.NotesPerRevive), s);
             s = p.Run("click #AlertDlgButton1", "wait 0.2");                                       // ensure: revive
             Assert.Equal(0, StaticConfig.TotalSavedPianoKeys);
             Assert.DoesNotContain("GameFailedDlg", s);
@@ -134,7 +133,7 @@ namespace MelbeRel.Tests
             Assert.Contains("#row5_", s);
 
             s = p.Run("click #row3_1", "wait 0.2", "click #GameFailedContinue", "wait 0.1");
-            Assert.Contains(string.Format(V("NotEnoughNotesToRevive"), 300), s);
+            Assert.Contains(string.Format(V("NotEnoughNotesToRevive"), ScreenPiano.NotesPerRevive), s);
             s = p.Run("click #AlertDlgButton0", "wait 0.1");
             s = ListToRoot(p);
             Assert.Equal(3, StaticConfig.TotalSavedPianoKeys);                                       // start + 2 right taps
@@ -144,8 +143,7 @@ namespace MelbeRel.Tests
         [Fact]
         public void Arcade_StartMovesMusicAndRows_TappingThePassingTilesReachesTheReport()
         {
-            string data;
-            PlayerHost p = Game.StartWithDownloadedSong(out data);
+            PlayerHost p = Game.StartWithDownloadedSong();
             Open(p, "ModeArchade");
             p.Run("click key=start", "wait 1");
             Assert.True(SystemManager.MusicInstance.GetAudioTime() > 1f);
@@ -165,8 +163,7 @@ namespace MelbeRel.Tests
         [Fact]
         public void Arcade_TapsAheadHoldTheRows_FallingFourRowsBehindFails()
         {
-            string data;
-            PlayerHost p = Game.StartWithDownloadedSong(out data);
+            PlayerHost p = Game.StartWithDownloadedSong();
             Open(p, "ModeArchade");
             string s = p.Run("click key=start", "click #row1_1", "click #row2_2", "wait 1.3");   // taps ahead: rows wait
             Assert.DoesNotContain("#row3_", s);
@@ -182,8 +179,7 @@ namespace MelbeRel.Tests
         [Fact]
         public void ArcadePlus_Autoplays_TapAndHoldScore_EndOpensReport()
         {
-            string data;
-            PlayerHost p = Game.StartWithDownloadedSong(out data);
+            PlayerHost p = Game.StartWithDownloadedSong();
             Open(p, "ModeArchadePlus");
             int taps = 0, holds = 0;
             string s = p.Screen();
@@ -205,8 +201,8 @@ namespace MelbeRel.Tests
             s = Until(p, x => x.Contains("== screen GameReportL2"), 3);
             Assert.Contains(V("TapHits") + " 3", s);
             Assert.Contains(V("HoldHits") + " 1", s);
-            Until(p, x => Score(x) == 1000, 2);
-            Assert.Equal(3 * 300 + 100, Score(p.Screen()));
+            Until(p, x => Score(x) == 3 * ScreenPiano.ScorePerClick + ScreenPiano.ScorePerPress, 2);
+            Assert.Equal(3 * ScreenPiano.ScorePerClick + ScreenPiano.ScorePerPress, Score(p.Screen()));
             ReportToRoot(p);
             Assert.True(Shows(Until(p, x => Shows(x, 304), 2), 304));
         }
@@ -214,8 +210,7 @@ namespace MelbeRel.Tests
         [Fact]
         public void Quit_BackOrTopRowAsks_CancelPlaysOn_EnsureReturnsWithNotes()
         {
-            string data;
-            PlayerHost p = Game.StartWithDownloadedSong(out data);
+            PlayerHost p = Game.StartWithDownloadedSong();
             Open(p, "ModeClassical");
             string s = p.Run("click key=start", "wait 0.2", "click #row1_1", "wait 0.2", "back", "wait 0.1");
             Assert.Contains(V("ConfirmToQuit"), s);
@@ -246,8 +241,7 @@ namespace MelbeRel.Tests
         [Fact]
         public void GameReports_ListTheEightStatistics_AggregatedPerSongOverGames()
         {
-            string data;
-            PlayerHost p = Game.StartWithDownloadedSong(out data);
+            PlayerHost p = Game.StartWithDownloadedSong();
             // game 1: start, 8 fast right taps (the second section's first note, tile 8, comes too fast), a wrong tap, finish;
             // game 2: start, a wrong tap, finish
             Open(p, "ModeClassical");

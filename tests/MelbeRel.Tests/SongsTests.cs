@@ -1,4 +1,4 @@
-// Issue 4: the song screens through the Player (jobs 8-13: server songs, download, song request, purchase,
+// The song screens through the Player (server songs, download, song request, purchase,
 // downloaded songs, full notes) with the server stand-in, and the rules they rest on.
 using System;
 using System.IO;

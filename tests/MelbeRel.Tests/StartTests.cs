@@ -1,4 +1,4 @@
-// Issue 2: the start (the Player's scene → ToolbarRoot → ScreenBase.Initiate → root menu) and the view's CSS
+// The start (the Player's scene → ToolbarRoot → ScreenBase.Initiate → root menu) and the view's CSS
 // reaching ComputedStyle offsets through the project's own StyleSheet.
 using PowerUI;
 using PowerUI.Css;

@@ -36,7 +36,7 @@ public static class ConstantData
         return s.Substring(s.IndexOf("://", StringComparison.Ordinal) + 3);
     }
 
-    /// <summary>Host and port of the file server (the same stand-in).</summary>
+    /// <summary>Host and port of the file server (the same server).</summary>
     public static string GetFileServerHost()
     {
         return GetHost();

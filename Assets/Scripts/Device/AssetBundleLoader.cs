@@ -15,7 +15,7 @@ namespace Melberel.Mobile.Util
         /// <summary>
         /// Coroutine: loads the bundle at url and keeps the asset called name (the bundle's main asset when name is
         /// empty, or its first asset of type T when no asset has that name) in Obj, then calls onLoaded.
-        /// isNewUrl: skip the cache and download again. manifest: unused by the stand-in bundles (no dependencies).
+        /// isNewUrl: skip the cache and download again. manifest: unused (the bundles have no dependencies).
         /// </summary>
         public IEnumerator LoadBundle<T>(string url, int version, string name, string manifest, bool isNewUrl, VoidToVoidCallBack onLoaded) where T : UnityEngine.Object
         {

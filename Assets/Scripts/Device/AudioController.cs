@@ -6,7 +6,7 @@ namespace OmniPianoLogic
 {
     /// <summary>
     /// Short sounds: the game's effect sounds by index, one-shot clips and piano keys.
-    /// The scene gave the original its sound clips; here they are synthesised once (sine tones).
+    /// The sound clips are synthesised once (sine tones).
     /// </summary>
     public class AudioController : MonoBehaviour
     {

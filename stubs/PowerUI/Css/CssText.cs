@@ -1,4 +1,4 @@
-// Stands in for PowerUI's CSS property set-up: registers the CSS properties the stand-in lays out (the first commit ships
+// Stands in for PowerUI's CSS property set-up: registers the CSS properties the stand-in lays out (Assets/PowerUI ships
 // none), registers any other name on first use, and splits/expands declaration text.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stands in for PowerUI's renderer-side style objects (borders, backgrounds, text, transforms, shader data).
-// Nothing is drawn: they hold the numbers the first commit's ComputedStyle reads and do nothing when painted.
+// Nothing is drawn: they hold the numbers ComputedStyle (Assets/PowerUI) reads and do nothing when painted.
 
 namespace PowerUI.Css{
 	

@@ -1,4 +1,4 @@
-// Issue 6, jobs 17-19 from the Player: Play (lyrics highlighted in time with the music, a tap pauses and resumes,
+// Karaoke from the Player: Play (lyrics highlighted in time with the music, a tap pauses and resumes,
 // the end plays the next selected song), SingInShow and SingInTap (the voice recorded while the song plays; the end
 // shows the merge progress and keeps a WAV and an MP3 of the microphone's samples as a Karaoke row; a show is listed
 // on the Shows tab of Play's song list, where a tap plays it back); then the rules the recordings rest on.
@@ -18,7 +18,7 @@ using static MelbeRel.Tests.Game;
 namespace MelbeRel.Tests
 {
     [Collection("EngineHost")]
-    public class KaraokeJobTests
+    public class KaraokeTests
     {
         static string Root(PlayerHost p) { return Until(p, s => s.StartsWith("== screen RootMenu") && !s.Contains("AlertDlg")); }
 
@@ -174,7 +174,7 @@ namespace MelbeRel.Tests
             Assert.Equal((int)KaraokeType.Practise, kept.Type);
             Assert.InRange(CheckFiles(kept), 4f, 8f);                   // from the start tile to the last one
 
-            Assert.DoesNotContain("rowid=" + kept.ID, Shows(p));     // not a show (the first commit hides the Practised tab)
+            Assert.DoesNotContain("rowid=" + kept.ID, Shows(p));     // not a show (the game hides the Practised tab)
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-// Issue 3 (jobs 2-7, 29): settings, usage help, theme, language, fingering, about us and the back key,
+// Settings, usage help, theme, language, fingering, about us and the back key,
 // played through the Player as a user plays them, with kept settings checked after a new start.
 using System.Collections.Generic;
 using PowerUI;
@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MelbeRel.Tests
 {
-    public class SettingsJobTests
+    public class SettingsTests
     {
         /// <summary>A start with the daily bonus taken, on the Settings screen.</summary>
         static PlayerHost StartInSettings(string data)
