@@ -405,7 +405,7 @@ public void OnApplicationPause(bool pauseStatus) {
   	SetScreenResult(dataBundle);
   	BaseUI.HidePopAlertDialog(null);
    }else{
-  	Screen.sleepTimeout = -1;//SleepTimeout.NeverSleep
+  	Screen.sleepTimeout = SleepTimeout.NeverSleep;
   }
   
 }

@@ -465,10 +465,6 @@ public class ScreenPiano : ScreenBaseSong
             dataBundle.ResultInt = 0;
         else // classical modes
         {
-            if (EnterPlayCommand == ScreenCommand.StartPianoSingInTap)
-            {
-            }
-
             dataBundle.ResultInt = clickKeyCount + pressKeyCount;
         }
 

@@ -226,12 +226,12 @@ namespace MelbeRel.Server
                 SectionIndex = index,
                 StartTime = sectionStart,
                 Duration = n.Length * Beat,
-                Lyrics = string.Join(Lang0(t) ? " " : string.Empty, t),
+                Lyrics = string.Join(IsEnglish(t) ? " " : string.Empty, t),
                 Streams = sb.ToString()
             };
         }
 
-        private static bool Lang0(string[] tokens)
+        private static bool IsEnglish(string[] tokens)
         {
             return tokens.Length > 0 && tokens[0].All(c => c < 128);
         }

@@ -146,6 +146,11 @@ namespace UnityEngine
         public static int sleepTimeout { get; set; } = -2;
     }
 
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+    }
+
     public static class SystemInfo
     {
         public static bool supportsRenderTextures { get { return true; } }

@@ -125,7 +125,7 @@ public class ScreenKaraoke : ScreenBaseSong
                 AudioVolumeSlider.value = 0.0f;
             }
 
-            //只有在キARAOKEでない時に、ピアノ皮切換が表示される
+            //只有不在K歌时，才显示钢琴皮切换
             if (ScreenDownloadedSongs.LocalKaraokeId <= 0)
             {
                 PianoSwapButton.gameObject.SetActive(true);
