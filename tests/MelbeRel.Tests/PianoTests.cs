@@ -104,7 +104,7 @@ namespace MelbeRel.Tests
             string[] types = ScreenGameReport.GetReportsTypes();
             Assert.Equal(0, Int(s, types[2]));
             int offset = Int(s, V("TimeOffset"));
-            Assert.Equal(Math.Max(ScreenPiano.ScorePerSecondOffset, 15 * ScreenPiano.ScorePerClick - ScreenPiano.ScorePerOverSpeed * Int(s, types[3]) - ScreenPiano.ScorePerSecondOffset * offset), Score(s));   // score sum
+            Assert.Equal(Math.Max(500, 15 * 300 - 1000 * Int(s, types[3]) - 500 * offset), Score(s));   // score sum
 
             ReportToRoot(p);
             Assert.True(Shows(Until(p, x => Shows(x, notes + 15), 2), notes + 15));
@@ -115,7 +115,7 @@ namespace MelbeRel.Tests
         public void Classical_WrongTileFails_OtherRowsIgnored_ReviveCostsNotesAndIsRefusedWithout()
         {
             PlayerHost p = Game.StartWithDownloadedSong();
-            Assert.Equal(ScreenPiano.NotesPerDayAccess, StaticConfig.TotalSavedPianoKeys);
+            Assert.Equal(300, StaticConfig.TotalSavedPianoKeys);
             Open(p, "ModeClassical");
             string s = p.Run("click key=start", "wait 0.2", "click #row1_1", "wait 0.2", "click #row3_4", "wait 0.2");
             Assert.DoesNotContain("GameFailedDlg", s);                                              // not the target row: ignored
@@ -125,7 +125,7 @@ namespace MelbeRel.Tests
             Assert.Contains("== dialog GameFailedDlg ==", s);
             Assert.Contains("[click #row2_1] (div.piano-block #ff0000)", s);
             s = p.Run("click #GameFailedContinue", "wait 0.1");
-            Assert.Contains(string.Format(V("ReviveNeedNote"), ScreenPiano.NotesPerRevive), s);
+            Assert.Contains(string.Format(V("ReviveNeedNote"), 300), s);
             s = p.Run("click #AlertDlgButton1", "wait 0.2");                                       // ensure: revive
             Assert.Equal(0, StaticConfig.TotalSavedPianoKeys);
             Assert.DoesNotContain("GameFailedDlg", s);
@@ -133,7 +133,7 @@ namespace MelbeRel.Tests
             Assert.Contains("#row5_", s);
 
             s = p.Run("click #row3_1", "wait 0.2", "click #GameFailedContinue", "wait 0.1");
-            Assert.Contains(string.Format(V("NotEnoughNotesToRevive"), ScreenPiano.NotesPerRevive), s);
+            Assert.Contains(string.Format(V("NotEnoughNotesToRevive"), 300), s);
             s = p.Run("click #AlertDlgButton0", "wait 0.1");
             s = ListToRoot(p);
             Assert.Equal(3, StaticConfig.TotalSavedPianoKeys);                                       // start + 2 right taps
@@ -201,8 +201,8 @@ namespace MelbeRel.Tests
             s = Until(p, x => x.Contains("== screen GameReportL2"), 3);
             Assert.Contains(V("TapHits") + " 3", s);
             Assert.Contains(V("HoldHits") + " 1", s);
-            Until(p, x => Score(x) == 3 * ScreenPiano.ScorePerClick + ScreenPiano.ScorePerPress, 2);
-            Assert.Equal(3 * ScreenPiano.ScorePerClick + ScreenPiano.ScorePerPress, Score(p.Screen()));
+            Until(p, x => Score(x) == 1000, 2);
+            Assert.Equal(3 * 300 + 100, Score(p.Screen()));
             ReportToRoot(p);
             Assert.True(Shows(Until(p, x => Shows(x, 304), 2), 304));
         }
